@@ -1,0 +1,7 @@
+namespace Veldetor.Engine
+{
+	/// <summary>
+	/// Parameterless click handler.
+	/// </summary>
+	public delegate void OnClickDelegate();
+}
