@@ -1,3 +1,5 @@
+using Veldetor.Gameplay;
+
 namespace Veldetor.Engine
 {
     /// <summary>

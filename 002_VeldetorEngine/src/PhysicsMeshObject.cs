@@ -8,9 +8,7 @@ using DigitalRune.Geometry.Shapes;
 using DigitalRune.Mathematics;
 using DigitalRune.Mathematics.Algebra;
 using DigitalRune.Physics;
-using DigitalRune.Physics.Constraints;
 using DigitalRune.Physics.Materials;
-using DigitalRune.Physics.Forces;
 
 
 namespace Veldetor.Engine

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System;
 
+using Veldetor.Gameplay;
+
 namespace Veldetor.Engine
 {
     /// <summary>

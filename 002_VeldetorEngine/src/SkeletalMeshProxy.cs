@@ -4,11 +4,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
-using DigitalRune.Collections;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Media;
-using DigitalRune.Physics.Constraints;
-using DigitalRune.Physics.Forces;
 
 namespace Veldetor.Engine
 {

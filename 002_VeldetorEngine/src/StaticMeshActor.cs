@@ -4,6 +4,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 
+using Veldetor.Gameplay;
+
 namespace Veldetor.Engine
 {
     /// <summary>

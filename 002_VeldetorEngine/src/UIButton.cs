@@ -86,8 +86,8 @@ namespace Veldetor.Engine
         // set focus state
         public virtual void SetFocus(bool bFocused)
         {
-            // Focus is shown as the Pushed state. StateChanged fires only when the state differs.
-            UIButtonState NewState = ( bFocused ? UIButtonState.Pushed : UIButtonState.Normal );
+            // Focus is shown as the Focused state. StateChanged fires only when the state differs.
+            UIButtonState NewState = ( bFocused ? UIButtonState.Focused : UIButtonState.Normal );
 
             if ( NewState != m_eState )
             {

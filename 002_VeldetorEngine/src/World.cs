@@ -4,7 +4,6 @@ using System.Linq;
 
 using Microsoft.Xna.Framework;
 
-using Veldetor.Engine.DebugTools;
 
 namespace Veldetor.Engine
 {

@@ -11,6 +11,8 @@ using Veldetor.Engine;
 
 namespace Veldetor.Gameplay
 {
+    using Engine = Veldetor.Engine.Engine;
+
     /// <summary>
     /// Base for drawable components. Property changes set dirty flags and are sent to the render
     /// proxy as render commands; with no proxy yet (id -1) the flags stay set until

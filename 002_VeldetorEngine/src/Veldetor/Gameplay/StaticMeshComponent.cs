@@ -7,6 +7,8 @@ using Veldetor.Engine;
 
 namespace Veldetor.Gameplay
 {
+    using Engine = Veldetor.Engine.Engine;
+
     /// <summary>
     /// Primitive component drawn with one static mesh resource.
     /// </summary>
