@@ -178,6 +178,15 @@ namespace Veldetor.Engine
             get { return m_fDeltaTime; }
         }
 
+        /// <summary>
+        /// True when GameUpdate runs on the game thread; otherwise render commands run as soon as
+        /// they are added.
+        /// </summary>
+        internal bool RenderMultithread
+        {
+            get { return m_bRenderMultithread; }
+        }
+
         public bool OctreeEnabled
         {
             get { return m_bOctreeEnabled; }
@@ -414,10 +423,18 @@ namespace Veldetor.Engine
         }
 
         /// <summary>
-        /// Closes both events before aborting the game thread.
+        /// Wakes the game thread with the quit flag set and waits until it has ended, then closes
+        /// both events.
         /// </summary>
         public void Shutdown( )
         {
+            if (m_GameThread != null)
+            {
+                m_bQuitGameThread = true;
+                m_GameThreadStart.Set( );
+                m_GameThread.Join( );
+            }
+
             if (m_GameThreadEnd != null)
             {
                 m_GameThreadEnd.Close( );
@@ -425,11 +442,6 @@ namespace Veldetor.Engine
             if (m_GameThreadStart != null)
             {
                 m_GameThreadStart.Close( );
-            }
-
-            if (m_GameThread != null)
-            {
-                m_GameThread.Abort( );
             }
         }
 
@@ -1221,7 +1233,8 @@ namespace Veldetor.Engine
         /// <summary>
         /// Body of the game thread. Each pass waits for StartFrame to signal, runs one GameUpdate
         /// with the delta times StartFrame stored, then signals Synchronize through SubmitGame. The
-        /// loop never exits by itself; Shutdown ends it by aborting the thread.
+        /// loop ends only when Shutdown sets the quit flag and the start event; an update still
+        /// running when Shutdown is called finishes first.
         /// </summary>
         private void GameThreadRun( )
         {
@@ -1231,6 +1244,9 @@ namespace Veldetor.Engine
             while (true)
             {
                 m_GameThreadStart.WaitOne( );
+
+                if (m_bQuitGameThread)
+                    break;
 
                 // Full fence after the wake-up, so this thread reads the delta times and swapped
                 // buffers the render thread wrote before it set the start event.
@@ -1285,6 +1301,7 @@ namespace Veldetor.Engine
         protected AutoResetEvent m_GameThreadStart;
         protected AutoResetEvent m_GameThreadEnd;
         protected Thread m_GameThread;
+        protected volatile bool m_bQuitGameThread;
 
         protected List<World> m_Worlds;
         protected List<World> m_PostLoad;

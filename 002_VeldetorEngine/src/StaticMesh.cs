@@ -169,9 +169,45 @@ namespace Veldetor.Engine
 			}
 		}
 
+		/// <summary>
+		/// Draws every part instanceCount times; each instance's world matrix is one vertex of
+		/// instanceVertexBuffer (BlendWeight 0-3 rows), read by the "LambertInstanced" technique.
+		/// Overrides and lightmaps are not used.
+		/// </summary>
 		public void RenderInstanced( DynamicVertexBuffer instanceVertexBuffer, int instanceCount )
 		{
-			
+			GraphicsDevice Device = Engine.Instance.Device;
+
+			foreach( StaticMeshPart part in m_ModelParts )
+			{
+				Material	mat;
+
+				if( part.Material != null )
+				{
+					mat = part.Material;
+				}
+				else
+				{
+					mat = Engine.Instance.DefaultMaterial;
+				}
+
+				// Slot 0 steps per vertex, slot 1 once per instance.
+				Device.SetVertexBuffers( new VertexBufferBinding( part.VertexBuffer ), new VertexBufferBinding( instanceVertexBuffer, 0, 1 ) );
+				Device.Indices = part.Indices;
+
+				mat.SetupParameters( false, null );
+				mat.Shader.Technique = "LambertInstanced";
+
+				EffectPassCollection Passes = mat.Shader.Effect.CurrentTechnique.Passes;
+				foreach( EffectPass pass in Passes )
+				{
+					mat.BeginPass( pass );
+
+					Device.DrawInstancedPrimitives( PrimitiveType.TriangleList, 0, 0, part.TriangleCount, instanceCount );
+
+					mat.EndPass();
+				}
+			}
 		}
 
 		/// <summary>
