@@ -12,7 +12,8 @@
 //       type: float, float2, float3, float4, float4x4, texture2D, textureCube. Every numeric
 //       parameter takes whole vec4 slots (a float4x4 four, as the columns of the XNA matrix).
 //   @code <name>                       a GLSL snippet that shaders take in with @insert <name>
-//   @vertex <name> / @pixel <name>     a shader; it uses each parameter whose name its text names
+//   @vertex <name> / @pixel <name>     a shader; it uses each parameter whose name its text
+//                                      (comments included) names
 //   @attribute <glslName> <usage> <usageIndex>   (vertex shaders) declared as 'attribute vec4'
 //   @technique <Name>, then @pass <Name> <vertex shader> <pixel shader>
 //   @include <file>                    the lines of another file (path relative to this one)
