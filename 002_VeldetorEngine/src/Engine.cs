@@ -1297,7 +1297,7 @@ namespace Veldetor.Engine
         protected DepthStencilState m_OpaqueDepthState;
         protected DepthStencilState m_AlphaBlendDepthState;
         protected bool m_bRenderMultithread;
-        protected bool m_bIsLoading;
+        protected volatile bool m_bIsLoading;
         protected AutoResetEvent m_GameThreadStart;
         protected AutoResetEvent m_GameThreadEnd;
         protected Thread m_GameThread;

@@ -233,8 +233,6 @@ namespace Veldetor.Engine
         /// <param name="fDeltaTime">Time in seconds beetween 2 update calls.</param>
         public void Update(float fDeltaTime)
         {
-            m_ActorDirtyList.Clear();
-
             if (m_bLoadRequested)
             {
                 ProcessLoad();
@@ -313,6 +311,7 @@ namespace Veldetor.Engine
                     volume.CheckActorLocation(actor);
                 }
             }
+            m_ActorDirtyList.Clear();
 
             // Update all skeletal meshes.
             foreach (SkeletalMeshComponent mesh in m_SkeletalMeshesList)

@@ -413,8 +413,8 @@ namespace Veldetor.Engine
 
         public AvatarBufferData GetAvatarData(int id)
         {
-            // Returns null only when no buffer is set; an id missing from a set buffer throws.
-            return (m_AvatarBuffer != null ? m_AvatarBuffer[id] : null);
+            // Returns null when no buffer is set or the id has no data in it.
+            return (m_AvatarBuffer != null && m_AvatarBuffer.TryGetValue(id, out AvatarBufferData data) ? data : null);
         }
 
         public void DestroyAvatarData(int id)
@@ -448,7 +448,7 @@ namespace Veldetor.Engine
 
         public SkeletalMeshBufferData GetSkeletalMeshData(int id)
         {
-            return (m_SkeletalMeshBuffer != null ? m_SkeletalMeshBuffer[id] : null);
+            return (m_SkeletalMeshBuffer != null && m_SkeletalMeshBuffer.TryGetValue(id, out SkeletalMeshBufferData data) ? data : null);
         }
 
         public void DestroySkeletalMeshData(int id)
