@@ -28,9 +28,13 @@ namespace Veldetor.Engine.Tests
             Content.RootDirectory = Path.Combine(AppContext.BaseDirectory, "Content");
         }
 
+        /// <summary>
+        /// What Game.Run does before its loop: creates the device, initializes the game and hooks
+        /// Components up, so components added later (the engine's bloom) are drawn by Draw.
+        /// </summary>
         public void CreateDevice()
         {
-            ((IGraphicsDeviceManager)Services.GetService(typeof(IGraphicsDeviceManager))).CreateDevice();
+            typeof(Game).GetMethod("DoInitialize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(this, null);
         }
 
         public void DrawFrame()

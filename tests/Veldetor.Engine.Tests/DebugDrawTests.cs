@@ -1,0 +1,62 @@
+using System;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace Veldetor.Engine.Tests
+{
+    [Collection("Engine")]
+    public class DebugDrawTests
+    {
+        private readonly EngineFixture m_Fixture;
+        public DebugDrawTests(EngineFixture fixture) { m_Fixture = fixture; }
+
+        private Color[] Frame()
+        {
+            Engine e = m_Fixture.Engine;
+            e.MainThreadUpdate(0.016f); e.Tick(0.016f, 0.016f); m_Fixture.Game.DrawFrame(); e.Synchronize();
+            Color[] pixels = new Color[TestGame.Width * TestGame.Height];
+            m_Fixture.Game.GraphicsDevice.GetBackBufferData(pixels);
+            return pixels;
+        }
+
+        private static bool Any(Color[] px, Rectangle area, Func<Color, bool> match)
+        {
+            for (int y = area.Top; y < area.Bottom; y++)
+                for (int x = area.Left; x < area.Right; x++)
+                    if (match(px[y * TestGame.Width + x])) return true;
+            return false;
+        }
+
+        [Fact]
+        public void WorldAndViewDrawersDrawLinesAndTextForOneFrame()
+        {
+            m_Fixture.Run(() =>
+            {
+                Engine e = m_Fixture.Engine;
+                World world = e.CreateWorld();
+                View view = e.CreateView(new Rectangle(0, 0, 320, 240));
+                view.World = world;
+                Frame();
+
+                float h = 10f * (float)Math.Tan(MathHelper.PiOver4 / 2) / 2;
+                world.GetDebugDrawer().DrawDebugLine(new Vector3(-20, h, -10), new Vector3(20, h, -10), Color.Red);
+                view.GetDebugDrawer().DrawDebugLine(new Vector3(-h, -20, -10), new Vector3(-h, 20, -10), Color.Lime);
+                view.GetDebugDrawer().DrawDebugText(200, 180, "XYZ", Color.Yellow, false);
+                world.GetDebugDrawer().DrawDebugText3D(new Vector3(h, -h, -10), "O", Color.Cyan);
+                Color[] px = Frame();
+
+                Assert.True(Any(px, new Rectangle(20, 58, 1, 5), c => c == Color.Red));
+                Assert.True(Any(px, new Rectangle(97, 200, 6, 1), c => c == Color.Lime));
+                Assert.True(Any(px, new Rectangle(200, 180, 40, 20), c => c.R > 200 && c.G > 200 && c.B < 60));
+                Assert.False(Any(px, new Rectangle(0, 180, 30, 20), c => c != Color.Black));
+                Assert.True(Any(px, new Rectangle(205, 150, 30, 31), c => c.R < 60 && c.G > 200 && c.B > 200));
+                Assert.False(Any(px, new Rectangle(205, 181, 30, 20), c => c.G > 200 && c.B > 200 && c.R < 60));
+
+                px = Frame();
+                Assert.False(Any(px, new Rectangle(0, 0, 320, 240), c => c != Color.Black));
+                view.PendingDelete = true;
+                Frame();
+            });
+        }
+    }
+}

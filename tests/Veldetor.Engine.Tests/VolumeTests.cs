@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using DigitalRune.Physics;
+using Microsoft.Xna.Framework;
+using Veldetor.Gameplay;
+using Xunit;
+
+namespace Veldetor.Engine.Tests
+{
+    [Collection("Engine")]
+    public class VolumeTests
+    {
+        private readonly EngineFixture m_Fixture;
+        public VolumeTests(EngineFixture fixture) { m_Fixture = fixture; }
+
+        private class RecordingTrigger : TriggerActor
+        {
+            public List<string> Events = new List<string>();
+            public override void Touch(Actor a) { if (a != this) Events.Add("touch " + a.Name); }
+            public override void Untouch(Actor a) { if (a != this) Events.Add("untouch " + a.Name); }
+        }
+
+        private void Frame()
+        {
+            Engine e = m_Fixture.Engine;
+            e.MainThreadUpdate(0.016f); e.Tick(0.016f, 0.016f); m_Fixture.Game.DrawFrame(); e.Synchronize();
+        }
+
+        [Fact]
+        public void TriggerTouchesOnceOnEntryAndUntouchesOnExit()
+        {
+            m_Fixture.Run(() =>
+            {
+                World world = m_Fixture.Engine.CreateWorld();
+                RecordingTrigger trigger = new RecordingTrigger();
+                trigger.BoxVolumeComponent.SideLengths = new Vector3(4, 4, 4);
+                trigger.SetLocation(new Vector3(10, 0, 0));
+                trigger.SetRotation(Quaternion.CreateFromAxisAngle(Vector3.Up, MathHelper.PiOver4));
+                Actor walker = new Actor();
+                walker.SetLocation(new Vector3(0, 0, 0));
+                world.AddActor(trigger);
+                world.AddActor(walker);
+                Frame();
+                Assert.Empty(trigger.Events);
+
+                string name = walker.Name.ToString();
+                walker.SetLocation(new Vector3(11, 0, 0));
+                Frame();
+                walker.SetLocation(new Vector3(12.6f, 0, 0));
+                Frame();
+                walker.SetLocation(new Vector3(11.6f, 0, 1.6f));
+                Frame();
+                Assert.Equal(new[] { "touch " + name, "untouch " + name }, trigger.Events);
+
+                walker.SetLocation(new Vector3(10, 1, 0));
+                Frame();
+                walker.Destroy();
+                Frame();
+                Assert.Equal(3, trigger.Events.Count);
+            });
+        }
+
+        [Fact]
+        public void BlockingVolumeCreatesItsBodyInTheWorldAndDropsItWhenUnblocked()
+        {
+            m_Fixture.Run(() =>
+            {
+                World world = m_Fixture.Engine.CreateWorld();
+                BlockingVolumeActor wall = new BlockingVolumeActor();
+                wall.BoxVolumeComponent.SideLengths = new Vector3(2, 4, 6);
+                wall.SetLocation(new Vector3(5, 6, 7));
+                Assert.Empty(world.PhysicWorld.Simulation.RigidBodies);
+
+                world.AddActor(wall);
+                Frame();
+
+                RigidBody body = Assert.Single(world.PhysicWorld.Simulation.RigidBodies);
+                Assert.Equal(MotionType.Static, body.MotionType);
+                Assert.Equal(new Vector3(5, 6, 7), body.Pose.Position.ToXna());
+                Vector3 max = new Vector3(float.MinValue);
+                foreach (var v in body.Shape.GetMesh(0.01f, 3).Vertices) max = Vector3.Max(max, v.ToXna());
+                Assert.Equal(new Vector3(1, 2, 3), max);
+
+                wall.BoxVolumeComponent.SetBlocking(false);
+                Assert.Empty(world.PhysicWorld.Simulation.RigidBodies);
+                wall.BoxVolumeComponent.SetBlocking(true);
+                Assert.Single(world.PhysicWorld.Simulation.RigidBodies);
+                wall.Destroy();
+                Frame();
+                Assert.Empty(world.PhysicWorld.Simulation.RigidBodies);
+            });
+        }
+    }
+}
