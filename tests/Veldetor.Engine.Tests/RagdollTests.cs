@@ -1,0 +1,57 @@
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Xunit;
+
+namespace Veldetor.Engine.Tests
+{
+    [Collection("Engine")]
+    public class RagdollTests
+    {
+        private readonly EngineFixture m_Fixture;
+        public RagdollTests(EngineFixture fixture) { m_Fixture = fixture; }
+
+        private void Frame()
+        {
+            Engine e = m_Fixture.Engine;
+            e.MainThreadUpdate(0.016f); e.Tick(0.016f, 0.016f); m_Fixture.Game.DrawFrame(); e.Synchronize();
+        }
+
+        [Fact]
+        public void RagdollStartsAndEndsOnTheComponentAndItsRenderProxy()
+        {
+            m_Fixture.Run(() =>
+            {
+                World world = m_Fixture.Engine.CreateWorld();
+                AvatarActor avatar = new AvatarActor();
+                avatar.AvatarComponent.SetPresetAnimation(AvatarAnimationPreset.Stand0);
+                avatar.InitRagdoll(Vector3.Up);
+                Assert.False(avatar.AvatarComponent.IsRagdollActive);
+
+                world.AddActor(avatar);
+                Frame();
+                WorldProxy proxyWorld = m_Fixture.Engine.GetWorldProxy(world.Id);
+                int id = world.AvatarBuffer.Keys.Single();
+                AvatarProxy proxy = Assert.IsType<AvatarProxy>(proxyWorld.GetRenderProxy(id));
+                Assert.False(proxy.RagdollActive);
+
+                avatar.InitRagdoll(new Vector3(0, 5, 0));
+                Frame();
+                Assert.True(avatar.AvatarComponent.IsRagdollActive);
+                Assert.True(proxy.RagdollActive);
+                Assert.NotNull(proxyWorld.GetAvatarData(id).BoneTransforms);
+
+                avatar.EndRagdoll();
+                Frame();
+                Assert.False(avatar.AvatarComponent.IsRagdollActive);
+                Assert.False(proxy.RagdollActive);
+
+                avatar.InitRagdoll(Vector3.Zero);
+                avatar.Destroy();
+                Frame();
+                Assert.False(avatar.AvatarComponent.IsRagdollActive);
+                Assert.Equal(0, proxyWorld.TotalProxies);
+            });
+        }
+    }
+}
