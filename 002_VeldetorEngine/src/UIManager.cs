@@ -209,6 +209,8 @@ namespace Veldetor.Engine
 
             if (m_bInAsyncProcess && m_AsyncProcessObject != null)
             {
+                // Whole screen, not the viewport of the last player's view drawn above.
+                Engine.Instance.Device.Viewport = Engine.Instance.DefaultViewport;
                 m_SpriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
                 m_AsyncProcessObject.Render(m_SpriteBatch);
                 m_SpriteBatch.End();

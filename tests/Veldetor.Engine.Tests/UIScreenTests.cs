@@ -1,0 +1,159 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Veldetor.Engine.Tests
+{
+    [Collection("Engine")]
+    public class UIScreenTests
+    {
+        private readonly EngineFixture m_Fixture;
+        public UIScreenTests(EngineFixture fixture) { m_Fixture = fixture; }
+
+        public class Screen : UIBaseScreen
+        {
+            public int Opens, Updates, Destroys, Gains, Losts;
+            public bool HasFocus { get { return m_bHasFocus; } }
+            public override void Open(LocalPlayer p) { base.Open(p); Opens++; }
+            public override void Update(float dt) { base.Update(dt); Updates++; }
+            public override void Destroyed() { Destroys++; }
+            protected override void OnGainFocus() { Gains++; }
+            protected override void OnLostFocus() { Losts++; }
+            public bool MappingDown(int mapping, GamePadState pad) { return m_InputMapping[mapping].ThumbSticks[0].IsDown(ref pad); }
+        }
+
+        private void Frame(float dt = 0.016f)
+        {
+            Engine e = m_Fixture.Engine;
+            e.MainThreadUpdate(dt); e.Tick(dt, dt); m_Fixture.Game.DrawFrame(); e.Synchronize();
+        }
+
+        private LocalPlayer AddPlayer(PlayerIndex index, World world, Rectangle bounds)
+        {
+            View view = m_Fixture.Engine.CreateView(bounds);
+            view.World = world;
+            LocalPlayer player = new LocalPlayer(index);
+            player.SetView(view);
+            m_Fixture.Engine.LocalPlayers.Add(player);
+            return player;
+        }
+
+        private void RemovePlayers(params LocalPlayer[] players)
+        {
+            foreach (LocalPlayer p in players)
+            {
+                m_Fixture.Engine.LocalPlayers.Remove(p);
+                p.PlayerView.PendingDelete = true;
+            }
+            Frame();
+        }
+
+        [Fact]
+        public void ScreensOpenOnUpdateOnlyTheTopOneHasFocusAndClosedOnesAreDestroyed()
+        {
+            m_Fixture.Run(() =>
+            {
+                UIManager ui = m_Fixture.Engine.UIManager;
+                World world = m_Fixture.Engine.CreateWorld();
+                LocalPlayer player = AddPlayer(PlayerIndex.Four, world, new Rectangle(0, 0, 320, 240));
+                Screen a = (Screen)ui.OpenScreen(player, typeof(Screen));
+                Assert.Equal(0, a.Opens);
+                Frame();
+                Assert.Equal(new[] { 1, 1, 1 }, new[] { a.Opens, a.Updates, a.Gains });
+
+                Screen b = (Screen)ui.OpenScreen(player, typeof(Screen));
+                Screen dropped = (Screen)ui.OpenScreen(player, typeof(Screen));
+                dropped.Close();
+                Frame();
+                Assert.True(b.HasFocus);
+                Assert.False(a.HasFocus);
+                Assert.Equal(1, a.Losts);
+                Assert.Equal(2, a.Updates);
+                Assert.Equal(new[] { 0, 0 }, new[] { dropped.Opens, dropped.Destroys });
+
+                b.Close();
+                a.Hide();
+                Frame();
+                Assert.Equal(1, b.Destroys);
+                Frame();
+                Assert.True(a.HasFocus);
+                Assert.Equal(2, a.Updates);
+
+                player.PlayerView.World = null;
+                Screen waiting = (Screen)ui.OpenScreen(player, typeof(Screen));
+                Frame();
+                Assert.Equal(0, waiting.Opens);
+                player.PlayerView.World = world;
+                Frame();
+                Assert.Equal(1, waiting.Opens);
+
+                a.Close();
+                waiting.Close();
+                Frame();
+                Assert.Equal(1, a.Destroys);
+                RemovePlayers(player);
+            });
+        }
+
+        [Fact]
+        public void ScreensDrawInTheirPlayersViewAndTheAsyncObjectOnlyWhileInAsyncProcess()
+        {
+            m_Fixture.Run(() =>
+            {
+                UIManager ui = m_Fixture.Engine.UIManager;
+                World world = m_Fixture.Engine.CreateWorld();
+                LocalPlayer left = AddPlayer(PlayerIndex.One, world, new Rectangle(0, 0, 160, 240));
+                LocalPlayer right = AddPlayer(PlayerIndex.Two, world, new Rectangle(160, 0, 160, 240));
+                UIBaseScreen sl = ui.OpenScreen(left, typeof(Screen));
+                UIBaseScreen sr = ui.OpenScreen(right, typeof(Screen));
+                sl.AddUIObject(new UIColorQuad { Width = 20, Height = 20, Color = Color.Red }, new Vector2(10, 10), true);
+                sr.AddUIObject(new UIColorQuad { Width = 20, Height = 20, Color = Color.Lime }, new Vector2(10, 10), true);
+                UIColorQuad spinner = new UIColorQuad { Width = 10, Height = 10, Color = Color.Blue, Position = new Vector2(300, 220), Visible = true };
+                ui.SetAsyncProcessObject(spinner);
+                ui.SetInAsyncProcess(true);
+                Frame();
+                Frame();
+                Color[] px = new Color[320 * 240];
+                m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+                Assert.Equal(Color.Red, px[15 * 320 + 15]);
+                Assert.Equal(Color.Lime, px[15 * 320 + 175]);
+                Assert.Equal(Color.Black, px[15 * 320 + 35]);
+                Assert.Equal(Color.Blue, px[225 * 320 + 305]);
+
+                ui.SetInAsyncProcess(false);
+                sr.Hide();
+                Frame();
+                m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+                Assert.Equal(Color.Black, px[225 * 320 + 305]);
+                Assert.Equal(Color.Black, px[15 * 320 + 175]);
+
+                ui.SetAsyncProcessObject(null);
+                sl.Close();
+                sr.Close();
+                Frame();
+                RemovePlayers(left, right);
+            });
+        }
+
+        /// <summary>
+        /// The screen polls GamePad.GetState itself, so a test cannot hold a button for the repeat
+        /// delay; the stick halves of the default DPad mappings are fed built pad states.
+        /// </summary>
+        [Theory]
+        [InlineData(0f, 0.6f, 4)]
+        [InlineData(0f, -0.6f, 5)]
+        [InlineData(-0.6f, 0f, 6)]
+        [InlineData(0.6f, 0f, 7)]
+        public void LeftStickPastHalfwayCountsAsItsDPadDirectionOnly(float x, float y, int mapping)
+        {
+            Screen screen = m_Fixture.Run(() => new Screen());
+            GamePadState past = new GamePadState(new GamePadThumbSticks(new Vector2(x, y), Vector2.Zero), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+            GamePadState short_ = new GamePadState(new GamePadThumbSticks(new Vector2(x, y) * 0.7f, Vector2.Zero), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+            GamePadState right = new GamePadState(new GamePadThumbSticks(Vector2.Zero, new Vector2(x, y)), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+            for (int i = 4; i <= 7; i++)
+                Assert.Equal(i == mapping, screen.MappingDown(i, past));
+            Assert.False(screen.MappingDown(mapping, short_));
+            Assert.False(screen.MappingDown(mapping, right));
+        }
+    }
+}
