@@ -104,8 +104,8 @@ namespace Veldetor.UI
                 }
                 else
                 {
-                    // Refocus with a new button now.
-                    m_iNewFocusedButton = Math.Min(m_iFocusedButton, m_Buttons.Count - 1);
+                    // Refocus with a new button now; a removal before the focused one shifts it down.
+                    m_iNewFocusedButton = Math.Min(index < m_iFocusedButton ? m_iFocusedButton - 1 : m_iFocusedButton, m_Buttons.Count - 1);
                     m_iFocusedButton = -1;
                 }
             }
