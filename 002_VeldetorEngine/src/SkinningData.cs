@@ -6,23 +6,24 @@ namespace Veldetor.Engine
 {
 	/// <summary>
 	/// Skinning arrays that the content pipeline reads through the private constructor and the
-	/// private setters.
+	/// private setters. The members are Lists, not ILists: MonoGame's reflective reader finds a
+	/// reader by the declared type and has none for an interface.
 	/// </summary>
 	public class SkinningData
 	{
 		[ContentSerializer]
-		public IList<Matrix> BindPose { get; private set; }
+		public List<Matrix> BindPose { get; private set; }
 
 		[ContentSerializer]
-		public IList<Matrix> InverseBindPose { get; private set; }
+		public List<Matrix> InverseBindPose { get; private set; }
 
 		/// <summary>
 		/// Holds one entry per bone.
 		/// </summary>
 		[ContentSerializer]
-		public IList<int> SkeletonHierarchy { get; private set; }
+		public List<int> SkeletonHierarchy { get; private set; }
 
-		public SkinningData(IList<Matrix> bindPose, IList<Matrix> inverseBindPose, IList<int> skeletonHierarchy)
+		public SkinningData(List<Matrix> bindPose, List<Matrix> inverseBindPose, List<int> skeletonHierarchy)
 		{
 			BindPose = bindPose;
 			InverseBindPose = inverseBindPose;

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Veldetor.Engine.Tests
@@ -46,6 +48,58 @@ namespace Veldetor.Engine.Tests
                 else { Id(Mg("StringReader")); Write(s); }
             }
 
+            /// <summary>
+            /// Writes v (of declared type) the way ReadObject and MonoGame's ReflectiveReader,
+            /// ListReader and DictionaryReader read it: value types raw, the rest behind a type id
+            /// (0 for null). Classes are written member by member, base class first.
+            /// </summary>
+            public void Value(Type type, object v)
+            {
+                if (type != typeof(object) && !type.IsInterface) Need(ReaderOf(type));
+                if (!type.IsValueType)
+                {
+                    if (v == null) { Write7BitEncodedInt(0); return; }
+                    type = v.GetType();
+                    Id(ReaderOf(type));
+                }
+                switch (v)
+                {
+                    case bool b: Write(b); break;
+                    case int i: Write(i); break;
+                    case float f: Write(f); break;
+                    case string s: Write(s); break;
+                    case TimeSpan t: Write(t.Ticks); break;
+                    case Vector2 v2: Write(v2.X); Write(v2.Y); break;
+                    case Vector3 v3: Write(v3); break;
+                    case Matrix m: Write(m); break;
+                    case System.Collections.IDictionary d:
+                        Write(d.Count);
+                        foreach (System.Collections.DictionaryEntry e in d)
+                        {
+                            Value(type.GetGenericArguments()[0], e.Key);
+                            Value(type.GetGenericArguments()[1], e.Value);
+                        }
+                        break;
+                    case System.Collections.IList l:
+                        Write(l.Count);
+                        foreach (object e in l) Value(type.GetGenericArguments()[0], e);
+                        break;
+                    default:
+                        List<Type> chain = new List<Type>();
+                        for (Type t = type; t != typeof(object); t = t.BaseType) chain.Insert(0, t);
+                        foreach (Type t in chain)
+                        {
+                            Need(ReaderOf(t));
+                            foreach (MemberInfo member in Members(t))
+                            {
+                                if (member is PropertyInfo p) Value(p.PropertyType, p.GetValue(v));
+                                else Value(((FieldInfo)member).FieldType, ((FieldInfo)member).GetValue(v));
+                            }
+                        }
+                        break;
+                }
+            }
+
             public string Save(string name, int sharedResources = 0)
             {
                 string asset = Folder + "/" + name.ToLowerInvariant();
@@ -78,6 +132,103 @@ namespace Veldetor.Engine.Tests
         {
             string name = "Microsoft.Xna.Framework.Content." + reader;
             return args.Length == 0 ? name : name + "`" + args.Length + "[" + string.Join(",", args.Select(t => "[" + Of(t) + "]")) + "]";
+        }
+
+        /// <summary>The reader MonoGame uses for a type: its own for XNA/system types, else reflective.</summary>
+        public static string ReaderOf(Type type)
+        {
+            if (type.IsGenericType) return Mg(type.Name.Substring(0, type.Name.IndexOf('`')) + "Reader", type.GetGenericArguments());
+            return type.Namespace.StartsWith("Veldetor") ? Mg("ReflectiveReader", type) : Mg(type.Name + "Reader");
+        }
+
+        /// <summary>
+        /// The members of t (declared there) MonoGame's ReflectiveReader reads, in its order:
+        /// properties, then fields; public ones or those marked [ContentSerializer], not
+        /// [ContentSerializerIgnore]; get-only value or string properties are skipped.
+        /// </summary>
+        private static IEnumerable<MemberInfo> Members(Type t)
+        {
+            const BindingFlags flags = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            foreach (PropertyInfo p in t.GetProperties(flags))
+            {
+                MethodInfo get = p.GetGetMethod(true);
+                if (get == null || get != get.GetBaseDefinition() || p.GetIndexParameters().Length > 0 || p.IsDefined(typeof(ContentSerializerIgnoreAttribute))) continue;
+                bool serialized = p.IsDefined(typeof(ContentSerializerAttribute));
+                if (!serialized && (!get.IsPublic || (!p.CanWrite && (p.PropertyType.IsValueType || p.PropertyType == typeof(string))))) continue;
+                yield return p;
+            }
+            foreach (FieldInfo f in t.GetFields(flags))
+            {
+                if (f.IsDefined(typeof(ContentSerializerIgnoreAttribute))) continue;
+                if (f.IsDefined(typeof(ContentSerializerAttribute)) || (f.IsPublic && !f.IsInitOnly)) yield return f;
+            }
+        }
+
+        /// <summary>
+        /// Any object MonoGame reads with its own or the reflective readers: a Material subclass
+        /// (e.g. new MaterialLambert { DiffuseColor = ... }), SkinningData, a Dictionary of clips.
+        /// </summary>
+        public static string Object(string name, object obj)
+        {
+            Xnb w = new Xnb();
+            w.Value(typeof(object), obj);
+            return w.Save(name);
+        }
+
+        /// <summary>A MaterialLambert with a colour and optionally a diffuse texture asset name.</summary>
+        public static string MaterialLambert(string name, Vector3 diffuseColor, string diffuseTexture = null, bool bAlphaBlend = false)
+        {
+            MaterialLambert material = new MaterialLambert { DiffuseColor = diffuseColor, AlphaBlend = bAlphaBlend };
+            typeof(MaterialLambert).GetProperty("DiffuseTextureSerializationHelper", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(material, diffuseTexture ?? "");
+            GC.SuppressFinalize(material);
+            return Object(name, material);
+        }
+
+        /// <summary>An animation set: clips by name (Content.Load&lt;Dictionary&lt;string, AnimationClip&gt;&gt;).</summary>
+        public static string AnimationSet(string name, Dictionary<string, AnimationClip> clips)
+        {
+            return Object(name, clips);
+        }
+
+        /// <summary>
+        /// A skinned Model (MonoGame ModelReader layout) with one mesh part: a box of half size h,
+        /// every vertex bound to skinBone. parents[i] is bone i's parent (-1 for the root, which
+        /// must be bone 0), bindPose[i] its transform relative to the parent. The part's tag is the
+        /// material name (null: engine default); the model's tag is the SkinningData.
+        /// </summary>
+        public static string SkinnedModel(string name, int[] parents, Matrix[] bindPose, int skinBone, float h = 1f, string material = null)
+        {
+            Xnb w = new Xnb();
+            w.Id(Mg("ModelReader"));
+            w.Write((uint)parents.Length);
+            for (int i = 0; i < parents.Length; i++) { w.Obj("Bone" + i); w.Write(bindPose[i]); }
+            for (int i = 0; i < parents.Length; i++)
+            {
+                w.Write((byte)(parents[i] + 1));
+                List<int> children = Enumerable.Range(0, parents.Length).Where(c => parents[c] == i).ToList();
+                w.Write((uint)children.Count);
+                foreach (int c in children) w.Write((byte)(c + 1));
+            }
+            w.Write(1);
+            w.Obj("Mesh");
+            w.Write((byte)1);
+            w.Write(Vector3.Zero); w.Write(h * (float)Math.Sqrt(3));
+            w.Write7BitEncodedInt(0);
+            w.Write(1);
+            w.Write(0); w.Write(24); w.Write(0); w.Write(12);
+            w.Obj(material);
+            w.Write7BitEncodedInt(1); w.Write7BitEncodedInt(2); w.Write7BitEncodedInt(0);
+            w.Write((byte)1);
+            Matrix[] absolute = new Matrix[parents.Length];
+            Matrix[] inverse = new Matrix[parents.Length];
+            for (int i = 0; i < parents.Length; i++)
+            {
+                absolute[i] = parents[i] < 0 ? bindPose[i] : bindPose[i] * absolute[parents[i]];
+                inverse[i] = Matrix.Invert(absolute[i]);
+            }
+            w.Value(typeof(object), new SkinningData(bindPose.ToList(), inverse.ToList(), parents.ToList()));
+            WriteBoxBuffers(w, h, true, skinBone);
+            return w.Save(name, 2);
         }
 
         public static string Of(Type type) { return type.FullName + ", " + type.Assembly.GetName().Name; }
