@@ -41,6 +41,9 @@ namespace Veldetor.Engine
             m_Shader = Engine.Instance.DefaultLambertShader.Clone() as DefaultLambertShader;
             m_LambertShader = m_Shader as DefaultLambertShader;
             m_LambertShader.Technique = "Lambert";
+            // SetDiffuseMap skips a name equal to the current one, so an empty name would leave
+            // the map unset; the default diffuse texture is bound first.
+            m_LambertShader.DiffuseMap = Engine.Instance.DefaultDiffuseTexture;
             // The texture name read by the content serializer is resolved here into a loaded
             // texture.
             SetDiffuseMap(m_DiffuseMapName);

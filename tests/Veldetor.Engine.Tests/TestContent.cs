@@ -381,5 +381,74 @@ namespace Veldetor.Engine.Tests
             }
             return w.Save(name);
         }
+
+        // ---- Writers added for jobs 8-14: a plain texture and a static mesh of several parts ----
+
+        /// <summary>A 1x1 texture of one colour (Texture2DReader).</summary>
+        public static string Texture(string name, Color color)
+        {
+            Xnb w = new Xnb();
+            w.Id(Mg("Texture2DReader"));
+            w.Write((int)SurfaceFormat.Color); w.Write(1u); w.Write(1u); w.Write(1u);
+            w.Write(4u); w.Write(color.R); w.Write(color.G); w.Write(color.B); w.Write(color.A);
+            return w.Save(name);
+        }
+
+        /// <summary>
+        /// A static mesh with one box part per (offset, half size, material name or null), laid out
+        /// as StaticMesh writes its single box; no collision shapes and no _collision file.
+        /// </summary>
+        public static string StaticMeshParts(string name, params (Vector3 Offset, float H, string Material)[] parts)
+        {
+            BoundingBox bounds = BoundingBox.CreateFromPoints(parts.SelectMany(p => new[] { p.Offset - Vector3.One * p.H, p.Offset + Vector3.One * p.H }));
+            BoundingSphere sphere = BoundingSphere.CreateFromBoundingBox(bounds);
+            Xnb w = new Xnb();
+            w.Id(Of(typeof(StaticMeshReader)));
+            w.Write(0);
+            w.Write(bounds.Max - sphere.Center);
+            w.Write(sphere.Center);
+            w.Id(Mg("SingleReader"));
+            w.Write(sphere.Radius);
+            w.Write(bounds.Min);
+            w.Write(bounds.Max);
+            w.Write(parts.Length);
+            foreach (var part in parts)
+            {
+                w.Write("Box"); w.Write(12); w.Write(24); w.Write(part.Material ?? "");
+                WriteOffsetBox(w, part.H, part.Offset);
+            }
+            w.Write(0);
+            return w.Save(name);
+        }
+
+        /// <summary>WriteBoxBuffers' static box (Position, Normal, two TextureCoordinates) moved by offset.</summary>
+        private static void WriteOffsetBox(Xnb w, float h, Vector3 offset)
+        {
+            w.Id(Mg("VertexBufferReader"));
+            w.Need(Mg("VertexDeclarationReader"));
+            w.Write(40);
+            w.Write(4);
+            int[] usages = { (int)VertexElementUsage.Position, (int)VertexElementUsage.Normal, (int)VertexElementUsage.TextureCoordinate, (int)VertexElementUsage.TextureCoordinate };
+            int[] formats = { (int)VertexElementFormat.Vector3, (int)VertexElementFormat.Vector3, (int)VertexElementFormat.Vector2, (int)VertexElementFormat.Vector2 };
+            int[] offsets = { 0, 12, 24, 32 };
+            for (int e = 0; e < 4; e++) { w.Write(offsets[e]); w.Write(formats[e]); w.Write(usages[e]); w.Write(e == 3 ? 1 : 0); }
+            w.Write(24u);
+            Vector3[] axes = { Vector3.UnitX, -Vector3.UnitX, Vector3.UnitY, -Vector3.UnitY, Vector3.UnitZ, -Vector3.UnitZ };
+            Vector2[] uv = { new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0), new Vector2(0, 0) };
+            foreach (Vector3 n in axes)
+            {
+                Vector3 u = new Vector3(n.Y, n.Z, n.X);
+                Vector3 v = Vector3.Cross(n, u);
+                Vector3[] corners = { n - u - v, n + u - v, n + u + v, n - u + v };
+                for (int i = 0; i < 4; i++) { w.Write(corners[i] * h + offset); w.Write(n); w.Write(uv[i].X); w.Write(uv[i].Y); w.Write(uv[i].X); w.Write(uv[i].Y); }
+            }
+            w.Id(Mg("IndexBufferReader"));
+            w.Write(true);
+            w.Write(36 * 2);
+            for (short f = 0; f < 6; f++)
+            {
+                foreach (short i in new short[] { 0, 2, 1, 0, 3, 2 }) w.Write((short)(f * 4 + i));
+            }
+        }
     }
 }
