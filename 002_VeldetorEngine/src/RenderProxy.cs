@@ -72,10 +72,12 @@ namespace Veldetor.Engine
 
 		/// <summary>
 		/// Removes the proxy from its octree node so culling queries stop returning it after
-		/// disposal.
+		/// disposal, and hands back its lightmap.
 		/// </summary>
 		public virtual void Dispose()
 		{
+			SetLightmap(new Name());
+
 			m_WorldProxy = null;
 
 			if (Octree != null)
