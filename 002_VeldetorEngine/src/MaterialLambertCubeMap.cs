@@ -31,10 +31,12 @@ namespace Veldetor.Engine
             ((CubeMapLambertShader)m_LambertShader).CubeMapModulator = m_CubeMapModulator;
 
             // The texture names come from deserialization, so the textures are resolved here and
-            // not in the constructor.
+            // not in the constructor. An empty diffuse name keeps the default texture set first.
+            m_LambertShader.DiffuseMap = Engine.Instance.DefaultDiffuseTexture;
             SetDiffuseMap( m_DiffuseMapName );
             SetCubeMap (m_CubeMapName );
 
+            m_LambertShader.DiffuseColor = m_DiffuseColor;
             m_LambertShader.SpecularData = new Vector2( m_fSpecularPower, m_fSpecularIntensity );
         }
 

@@ -75,7 +75,9 @@ namespace Veldetor.Engine
             shader.Technique = "PlainTexture";
             shader.UnlitColor = m_Color;
 
-            // The texture can only be attached now, once the shader exists.
+            // The texture can only be attached now, once the shader exists. SetTextureMap skips a
+            // name equal to the current one, so the default texture is bound first for an empty one.
+            shader.TextureMap = Engine.Instance.DefaultDiffuseTexture;
             SetTextureMap(m_TextureMapName);
         }
 
