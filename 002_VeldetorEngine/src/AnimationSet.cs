@@ -24,8 +24,9 @@ namespace Veldetor.Engine
         public AnimationClip GetAnimation( string name )
         {
             AnimationClip animClip = null;
-            // Returns null when the name is missing.
-            m_Animations.TryGetValue( name, out animClip );
+            // Returns null when the name is missing or null.
+            if ( name != null )
+                m_Animations.TryGetValue( name, out animClip );
             return animClip;
         }
 

@@ -257,7 +257,9 @@ namespace Veldetor.Engine
             shader.BottomUVOffset = m_BottomUVOffset;
             shader.WheelUVOffset = m_WheelUVOffset;
 
-            // Loads the textures named by the serialized data.
+            // Loads the textures named by the serialized data. The setters skip a name equal to
+            // the current one, so every slot gets the default texture first for an empty name.
+            shader.TopTexture = shader.BottomTexture = shader.WheelTexture = Engine.Instance.DefaultDiffuseTexture;
             SetTopTexture( m_TopTextureName );
             SetBottomTexture( m_BottomTextureName );
             SetWheelTexture( m_WheelTextureName );

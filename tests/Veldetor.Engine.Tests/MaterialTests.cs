@@ -105,5 +105,20 @@ namespace Veldetor.Engine.Tests
                 engine.ReleaseMaterial(material);
             });
         }
+    
+        /// <summary>
+        /// A skinned box in the skate material, no textures named: the top layer (the default
+        /// diffuse texture, red channel 0.75, opaque) colours it three quarters TopColor2.
+        /// </summary>
+        [Fact]
+        public void SkateMaterialDrawsItsTopLayer()
+        {
+            TestScene.Show(m_Fixture, true, world =>
+            {
+                string skate = Save("l11_skate", new SkateMaterial { TopColor1 = Vector3.UnitX, TopColor2 = Vector3.UnitY, SpecularIntensity = 0 });
+                SkeletalMeshTests.Actor(world, skate, null);
+                TestScene.Near(new Color(63, 192, 0), TestScene.At(TestScene.Frame(m_Fixture), Face));
+            });
+        }
     }
 }
