@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -85,6 +86,23 @@ namespace Veldetor.Engine.Tests
                 Color[] pixels = TestScene.Frame(m_Fixture);
                 Assert.True(DrawnAt(pixels, 0));
                 Assert.False(DrawnAt(pixels, -2));
+            });
+        }
+    
+        /// <summary>RenderSkeleton draws the animated bones: a white line from bone 1 to its parent.</summary>
+        [Fact]
+        public void RenderSkeletonDrawsTheAnimatedBones()
+        {
+            TestScene.Show(m_Fixture, false, world =>
+            {
+                AnimationClip diagonal = new AnimationClip(TimeSpan.FromSeconds(1), new List<Keyframe> { new Keyframe(1, TimeSpan.Zero, Matrix.CreateTranslation(-2, -2, 0)) });
+                SkeletalMeshActor actor = Actor(world, TestScene.Lambert("l12_red", Vector3.UnitX), "Diagonal", TestContent.AnimationSet("l12_diagonal", new Dictionary<string, AnimationClip> { { "Diagonal", diagonal } }));
+                actor.SkeletalMeshComponent.Hidden = true;
+                TestScene.Frame(m_Fixture);
+                actor.SkeletalMeshComponent.GetSkeletalMesh().RenderSkeleton(actor.SkeletalMeshComponent.Animator.GetWorldTransforms(), world.GetDebugDrawer());
+                Color[] pixels = TestScene.Frame(m_Fixture, 1);
+                Assert.Contains(Color.White, new[] { -1, 0, 1 }.Select(d => TestScene.At(pixels, new Vector3(-1 + d * 0.035f, -1, -10))));
+                Assert.Equal(Color.Black, TestScene.At(pixels, new Vector3(1, -1, -10)));
             });
         }
     }
