@@ -709,6 +709,9 @@ namespace Veldetor.Engine
                     {
                         m_StaticMeshResources.Remove( mesh.ResourceName.Id );
                         findMesh.Dispose( );
+                        // The content manager would hand the emptied mesh back on the next Get.
+                        Content.UnloadAsset( mesh.ResourceName.GetNameString( ) );
+                        Content.UnloadAsset( mesh.ResourceName.GetNameString( ) + "_collision" );
                     }
                 }
             }
@@ -727,6 +730,8 @@ namespace Veldetor.Engine
                     {
                         m_SkeletalMeshResources.Remove( mesh.ResourceName.Id );
                         findMesh.Dispose( );
+                        // Dispose cleared the model's material tags, so the next Get loads it anew.
+                        Content.UnloadAsset( mesh.ResourceName.GetNameString( ) );
                     }
                 }
             }
