@@ -1,0 +1,117 @@
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace Veldetor.Engine.Tests
+{
+    /// <summary>Job 3: world loading from a scene.</summary>
+    [Collection("Engine")]
+    public class WorldLoadTests
+    {
+        private readonly EngineFixture m_Fixture;
+
+        public WorldLoadTests(EngineFixture fixture) { m_Fixture = fixture; }
+
+        public class TestGameInfo : GameInfo
+        {
+            public static ManualResetEventSlim Assigned = new ManualResetEventSlim();
+            public int Updates;
+            public override void AssignedToWorld(World world) { base.AssignedToWorld(world); Assigned.Set(); }
+            public override void Update(float fDeltaTime) { Updates++; }
+        }
+
+        public class LoadingScreen : UIBaseScreen
+        {
+            public int Opened, Closed;
+            public override void Open(LocalPlayer localPlayer) { Opened++; base.Open(localPlayer); }
+            public override void Close() { Closed++; base.Close(); }
+        }
+
+        private static TestContent.SceneActor Box(string name, string mesh, string location)
+        {
+            return new TestContent.SceneActor("StaticMeshActor", "Name", name, "Location", location, "Properties", "StaticMeshComponent.StaticMeshName=" + mesh);
+        }
+
+        /// <summary>
+        /// RequestLoad builds the scene's actors by class name and properties, then the GameInfo,
+        /// then calls the delegate; an actor the delegate moves is drawn where it was moved to.
+        /// Multi-threaded, the loading screen opens for the load and closes after it.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RequestLoadBuildsSceneAndCallsDelegate(bool bMultithread)
+        {
+            TestFrame.WithEngine(m_Fixture, bMultithread, (engine, game) =>
+            {
+                LoadingScreen loading = bMultithread ? (LoadingScreen)engine.UIManager.SetLoadingScreen(typeof(LoadingScreen)) : null;
+                string mesh = TestContent.StaticMesh("loadbox");
+                string map = TestContent.Scene("loadmap",
+                    Box("Box1", mesh, "{X:0 Y:0 Z:50}"),
+                    new TestContent.SceneActor("DirectionalLightActor", "Name", "Sun", "Color", "( 255 255 255)"),
+                    new TestContent.SceneActor("PlayerStart", "Name", "Start", "Location", "{X:1 Y:2 Z:3}"));
+                View view = engine.CreateView(new Rectangle(0, 0, TestGame.Width, TestGame.Height));
+                World world = engine.CreateWorld();
+                view.World = world;
+                int loaded = 0;
+                TestGameInfo.Assigned.Reset();
+                Assert.True(world.RequestLoad(map, typeof(TestGameInfo), w =>
+                {
+                    loaded++;
+                    Assert.IsType<TestGameInfo>(w.GameInfo);
+                    w.FindActorByExportName("box1").SetLocation(new Vector3(0, 0, -10));
+                }));
+                Assert.False(world.RequestLoad(map, null, null));
+
+                engine.MainThreadUpdate(TestFrame.Dt);
+                engine.Tick(TestFrame.Dt, TestFrame.Dt);
+                Assert.True(TestGameInfo.Assigned.Wait(5000));
+                game.DrawFrame();
+                engine.Synchronize();
+                Assert.Equal(1, loaded);
+                Assert.Equal(3, world.Actors.Count);
+                Assert.Equal(new Vector3(1, 2, 3), world.FindPlayerStart().Location);
+                Assert.Same(world, world.GameInfo.World);
+
+                TestFrame.Run(engine, game, 6);
+                Assert.Equal(1, loaded);
+                Assert.True(((TestGameInfo)world.GameInfo).Updates > 0);
+                Color[] pixels = TestFrame.Pixels(game);
+                Assert.True(TestFrame.Lum(pixels, 160, 120) > 600);
+                Assert.Equal(0, TestFrame.Lum(pixels, 40, 120));
+                if (bMultithread)
+                {
+                    Assert.Equal(1, loading.Opened);
+                    Assert.Equal(1, loading.Closed);
+                }
+                TestFrame.Close(engine, game, view);
+            });
+        }
+
+        /// <summary>Loading another map into a world replaces its actors and what is drawn.</summary>
+        [Fact]
+        public void LoadingAgainReplacesTheWorld()
+        {
+            m_Fixture.Run(() =>
+            {
+                Engine engine = m_Fixture.Engine;
+                View view = TestFrame.LitView(engine, out World world);
+                string mesh = TestContent.StaticMesh("reloadbox");
+                TestContent.SceneActor sun = new TestContent.SceneActor("DirectionalLightActor", "Name", "Sun");
+                world.RequestLoad(TestContent.Scene("reload1", Box("A", mesh, "{X:0 Y:0 Z:-10}"), sun), null, null);
+                TestFrame.Run(engine, m_Fixture.Game, 2);
+                Assert.True(TestFrame.Lum(TestFrame.Pixels(m_Fixture.Game), 160, 120) > 600);
+
+                world.RequestLoad(TestContent.Scene("reload2", Box("B", mesh, "{X:-3 Y:0 Z:-10}"), sun), null, null);
+                TestFrame.Run(engine, m_Fixture.Game, 2);
+                Assert.Null(world.FindActorByExportName("A"));
+                Assert.NotNull(world.FindActorByExportName("B"));
+                Assert.Equal(2, world.Actors.Count);
+                Color[] pixels = TestFrame.Pixels(m_Fixture.Game);
+                Assert.Equal(0, TestFrame.Lum(pixels, 160, 120));
+                Assert.True(TestFrame.Lum(pixels, 80, 120) > 600);
+                TestFrame.Close(engine, m_Fixture.Game, view);
+            });
+        }
+    }
+}
