@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace Veldetor.Engine.Tests
+{
+    /// <summary>Job 4: actors and components.</summary>
+    [Collection("Engine")]
+    public class ActorTests
+    {
+        private readonly EngineFixture m_Fixture;
+
+        public ActorTests(EngineFixture fixture) { m_Fixture = fixture; }
+
+        public class StateActor : Actor
+        {
+            public List<string> Log = new List<string>();
+            public float Speed { get; set; }
+            public override void BeginState(int prevState) { Log.Add("begin " + prevState); }
+            public override void EndState(int nextState) { Log.Add("end " + nextState); }
+        }
+
+        private int Lum(int x) { return TestFrame.Lum(TestFrame.Pixels(m_Fixture.Game), x, 120); }
+
+        /// <summary>
+        /// Moving and rotating an actor, and offsetting its component, move what is drawn: the
+        /// component's offset turns with the actor.
+        /// </summary>
+        [Fact]
+        public void MovedActorIsDrawnWhereItStands()
+        {
+            m_Fixture.Run(() =>
+            {
+                Engine engine = m_Fixture.Engine;
+                View view = TestFrame.LitView(engine, out World world);
+                StaticMeshActor actor = TestFrame.Mesh(world, TestContent.StaticMesh("movebox"), new Vector3(-3, 0, -10));
+                TestFrame.Run(engine, m_Fixture.Game, 2);
+                Assert.True(Lum(80) > 600);
+                Assert.Equal(0, Lum(240));
+
+                actor.SetLocation(new Vector3(3, 0, -10));
+                TestFrame.Run(engine, m_Fixture.Game);
+                Assert.Equal(0, Lum(80));
+                Assert.True(Lum(240) > 600);
+
+                actor.SetLocation(new Vector3(0, 0, -10));
+                actor.StaticMeshComponent.SetLocation(new Vector3(-3, 0, 0));
+                TestFrame.Run(engine, m_Fixture.Game);
+                Assert.True(Lum(80) > 600);
+                Assert.Equal(0, Lum(160));
+
+                // Turned a quarter about Y, the offset (-3, 0, 0) points at the camera: (0, 0, -7).
+                actor.SetRotation(Quaternion.CreateFromAxisAngle(Vector3.Up, MathHelper.PiOver2));
+                TestFrame.Run(engine, m_Fixture.Game);
+                Assert.Equal(0, Lum(80));
+                Assert.True(Lum(160) > 600);
+                TestFrame.Close(engine, m_Fixture.Game, view);
+            });
+        }
+
+        /// <summary>A destroyed actor leaves the world, is no longer drawn and gives back its mesh.</summary>
+        [Fact]
+        public void DestroyRemovesActorProxyAndMeshReference()
+        {
+            m_Fixture.Run(() =>
+            {
+                Engine engine = m_Fixture.Engine;
+                View view = TestFrame.LitView(engine, out World world);
+                string asset = TestContent.StaticMesh("destroybox");
+                StaticMeshActor actor = TestFrame.Mesh(world, asset, new Vector3(0, 0, -10));
+                TestFrame.Run(engine, m_Fixture.Game, 2);
+                Assert.True(Lum(160) > 600);
+                StaticMesh mesh = engine.GetStaticMesh(new Name(asset));
+                Assert.Equal(3, mesh.RefCount);
+
+                actor.Destroy();
+                TestFrame.Run(engine, m_Fixture.Game, 2);
+                Assert.DoesNotContain(actor, world.Actors);
+                Assert.Null(actor.World);
+                Assert.Equal(0, Lum(160));
+                Assert.Equal(1, mesh.RefCount);
+                engine.ReleaseStaticMesh(mesh);
+                TestFrame.Close(engine, m_Fixture.Game, view);
+            });
+        }
+
+        /// <summary>
+        /// Properties parse into location, rotation and class properties; states end before the
+        /// next begins (the first has no end); the world adds an actor once and finds actors.
+        /// </summary>
+        [Fact]
+        public void PropertiesStatesAndWorldLookups()
+        {
+            m_Fixture.Run(() =>
+            {
+                World world = m_Fixture.Engine.CreateWorld();
+                StateActor actor = new StateActor { ExportName = "Mover" };
+                actor.ParseProperties(new Dictionary<string, string>
+                {
+                    { "Location", "{X:1 Y:2 Z:3}" },
+                    { "Rotation", "{X:0 Y:0.7071068 Z:0 W:0.7071068}" },
+                    { "Properties", "Speed=2.5\r\nTag=fast\nNoSuchProperty=1" },
+                }, world);
+                Assert.Equal(new Vector3(1, 2, 3), actor.Location);
+                Assert.Equal(new Vector3(1, 2, 3), actor.WorldMatrix.Translation);
+                Assert.True(Vector3.Distance(Vector3.Left, actor.WorldMatrix.Forward) < 1e-5f);
+                Assert.Equal(2.5f, actor.Speed);
+                Assert.Equal("fast", actor.Tag);
+
+                actor.GotoState(1);
+                actor.GotoState(1);
+                actor.GotoState(2);
+                Assert.Equal(new[] { "begin -1", "end 2", "begin 1" }, actor.Log);
+                Assert.Equal(2, actor.State);
+
+                PlayerStart start = new PlayerStart();
+                world.AddActor(actor);
+                world.AddActor(actor);
+                world.AddActor(start);
+                Assert.Same(start, world.FindPlayerStart());
+                world.Update(TestFrame.Dt);
+                Assert.Equal(2, world.Actors.Count);
+                Assert.Same(world, actor.World);
+                Assert.Same(actor, world.FindActorByExportName("MOVER"));
+                Assert.Null(world.FindActorByExportName("nobody"));
+                Assert.Same(start, world.FindPlayerStart());
+            });
+        }
+    }
+}
