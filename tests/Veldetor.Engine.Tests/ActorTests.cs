@@ -20,7 +20,7 @@ namespace Veldetor.Engine.Tests
             public override void EndState(int nextState) { Log.Add("end " + nextState); }
         }
 
-        private int Lum(int x) { return TestFrame.Lum(TestFrame.Pixels(m_Fixture.Game), x, 120); }
+        private static int Lum(TestGame game, int x) { return TestFrame.Lum(TestFrame.Pixels(game), x, 120); }
 
         /// <summary>
         /// Moving and rotating an actor, and offsetting its component, move what is drawn: the
@@ -29,32 +29,30 @@ namespace Veldetor.Engine.Tests
         [Fact]
         public void MovedActorIsDrawnWhereItStands()
         {
-            m_Fixture.Run(() =>
+            TestFrame.WithEngine(m_Fixture, false, (engine, game) =>
             {
-                Engine engine = m_Fixture.Engine;
-                View view = TestFrame.LitView(engine, out World world);
+                TestFrame.LitView(engine, out World world);
                 StaticMeshActor actor = TestFrame.Mesh(world, TestContent.StaticMesh("movebox"), new Vector3(-3, 0, -10));
-                TestFrame.Run(engine, m_Fixture.Game, 2);
-                Assert.True(Lum(80) > 600);
-                Assert.Equal(0, Lum(240));
+                TestFrame.Run(engine, game, 2);
+                Assert.True(Lum(game, 80) > 600);
+                Assert.Equal(0, Lum(game, 240));
 
                 actor.SetLocation(new Vector3(3, 0, -10));
-                TestFrame.Run(engine, m_Fixture.Game);
-                Assert.Equal(0, Lum(80));
-                Assert.True(Lum(240) > 600);
+                TestFrame.Run(engine, game);
+                Assert.Equal(0, Lum(game, 80));
+                Assert.True(Lum(game, 240) > 600);
 
                 actor.SetLocation(new Vector3(0, 0, -10));
                 actor.StaticMeshComponent.SetLocation(new Vector3(-3, 0, 0));
-                TestFrame.Run(engine, m_Fixture.Game);
-                Assert.True(Lum(80) > 600);
-                Assert.Equal(0, Lum(160));
+                TestFrame.Run(engine, game);
+                Assert.True(Lum(game, 80) > 600);
+                Assert.Equal(0, Lum(game, 160));
 
                 // Turned a quarter about Y, the offset (-3, 0, 0) points at the camera: (0, 0, -7).
                 actor.SetRotation(Quaternion.CreateFromAxisAngle(Vector3.Up, MathHelper.PiOver2));
-                TestFrame.Run(engine, m_Fixture.Game);
-                Assert.Equal(0, Lum(80));
-                Assert.True(Lum(160) > 600);
-                TestFrame.Close(engine, m_Fixture.Game, view);
+                TestFrame.Run(engine, game);
+                Assert.Equal(0, Lum(game, 40));
+                Assert.True(Lum(game, 160) > 600);
             });
         }
 
@@ -62,25 +60,23 @@ namespace Veldetor.Engine.Tests
         [Fact]
         public void DestroyRemovesActorProxyAndMeshReference()
         {
-            m_Fixture.Run(() =>
+            TestFrame.WithEngine(m_Fixture, false, (engine, game) =>
             {
-                Engine engine = m_Fixture.Engine;
-                View view = TestFrame.LitView(engine, out World world);
+                TestFrame.LitView(engine, out World world);
                 string asset = TestContent.StaticMesh("destroybox");
                 StaticMeshActor actor = TestFrame.Mesh(world, asset, new Vector3(0, 0, -10));
-                TestFrame.Run(engine, m_Fixture.Game, 2);
-                Assert.True(Lum(160) > 600);
+                TestFrame.Run(engine, game, 2);
+                Assert.True(Lum(game, 160) > 600);
                 StaticMesh mesh = engine.GetStaticMesh(new Name(asset));
                 Assert.Equal(3, mesh.RefCount);
 
                 actor.Destroy();
-                TestFrame.Run(engine, m_Fixture.Game, 2);
+                TestFrame.Run(engine, game, 2);
                 Assert.DoesNotContain(actor, world.Actors);
                 Assert.Null(actor.World);
-                Assert.Equal(0, Lum(160));
+                Assert.Equal(0, Lum(game, 160));
                 Assert.Equal(1, mesh.RefCount);
                 engine.ReleaseStaticMesh(mesh);
-                TestFrame.Close(engine, m_Fixture.Game, view);
             });
         }
 

@@ -33,6 +33,16 @@ namespace Veldetor.Engine.Tests
             ((IGraphicsDeviceManager)Services.GetService(typeof(IGraphicsDeviceManager))).CreateDevice();
         }
 
+        /// <summary>
+        /// What Game.Run does before the first frame once the device exists: initializes the
+        /// components and registers them for Draw (without it DrawFrame draws no component, and
+        /// the bloom's scene target is never put on the back buffer).
+        /// </summary>
+        public void Start()
+        {
+            typeof(Game).GetMethod("DoInitialize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(this, null);
+        }
+
         public void DrawFrame()
         {
             Draw(new GameTime());
@@ -67,6 +77,7 @@ namespace Veldetor.Engine.Tests
                 Game = new TestGame();
                 Game.CreateDevice();
                 Engine = new Engine(Game, Game.Content, false);
+                Game.Start();
             });
         }
 

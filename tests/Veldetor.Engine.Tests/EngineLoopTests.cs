@@ -23,7 +23,7 @@ namespace Veldetor.Engine.Tests
         {
             TestFrame.WithEngine(m_Fixture, bMultithread, (engine, game) =>
             {
-                View view = TestFrame.LitView(engine, out World world);
+                TestFrame.LitView(engine, out World world);
                 TestFrame.Mesh(world, TestContent.StaticMesh("loop" + bMultithread), new Vector3(0, 0, -10));
                 TestFrame.Run(engine, game, 3);
 
@@ -31,7 +31,6 @@ namespace Veldetor.Engine.Tests
                 Assert.True(TestFrame.Lum(pixels, 160, 120) > 600);
                 Assert.Equal(0, TestFrame.Lum(pixels, 100, 120));
                 Assert.Equal(0, TestFrame.Lum(pixels, 5, 5));
-                TestFrame.Close(engine, game, view);
             });
         }
     }

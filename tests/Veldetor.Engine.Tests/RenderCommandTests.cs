@@ -22,7 +22,7 @@ namespace Veldetor.Engine.Tests
         {
             TestFrame.WithEngine(m_Fixture, bMultithread, (engine, game) =>
             {
-                View view = TestFrame.LitView(engine, out World world);
+                TestFrame.LitView(engine, out World world);
                 StaticMeshActor actor = new StaticMeshActor();
                 actor.SetLocation(new Vector3(0, 0, -10));
                 world.AddActor(actor);
@@ -33,7 +33,7 @@ namespace Veldetor.Engine.Tests
                 TestFrame.Run(engine, game, 3);
                 Color[] pixels = TestFrame.Pixels(game);
                 Assert.True(TestFrame.Lum(pixels, 160, 120) > 600);
-                Assert.Equal(0, TestFrame.Lum(pixels, 110, 120));
+                Assert.Equal(0, TestFrame.Lum(pixels, 100, 120));
 
                 actor.StaticMeshComponent.Hidden = true;
                 TestFrame.Run(engine, game, 3);
@@ -44,8 +44,7 @@ namespace Veldetor.Engine.Tests
                 TestFrame.Run(engine, game, 3);
                 pixels = TestFrame.Pixels(game);
                 Assert.True(TestFrame.Lum(pixels, 160, 120) > 600);
-                Assert.True(TestFrame.Lum(pixels, 110, 120) > 600);
-                TestFrame.Close(engine, game, view);
+                Assert.True(TestFrame.Lum(pixels, 100, 120) > 600);
             });
         }
     }

@@ -19,9 +19,8 @@ namespace Veldetor.Engine.Tests
         [Fact]
         public void StaticMeshIsSharedFreedAndReloaded()
         {
-            m_Fixture.Run(() =>
+            TestFrame.WithEngine(m_Fixture, false, (engine, game) =>
             {
-                Engine engine = m_Fixture.Engine;
                 Name name = new Name(TestContent.StaticMesh("cachebox", 2f));
                 StaticMesh mesh = engine.GetStaticMesh(name);
                 Assert.Same(mesh, engine.GetStaticMesh(name));
@@ -55,9 +54,8 @@ namespace Veldetor.Engine.Tests
         [Fact]
         public void MaterialsTexturesAndDefaults()
         {
-            m_Fixture.Run(() =>
+            TestFrame.WithEngine(m_Fixture, false, (engine, game) =>
             {
-                Engine engine = m_Fixture.Engine;
                 string matName = TestContent.MaterialLambert("cachered", new Vector3(1, 0, 0));
                 StaticMesh mesh = engine.GetStaticMesh(new Name(TestContent.StaticMesh("cachered_box", 1f, matName)));
                 MaterialLambert material = (MaterialLambert)engine.GetMaterial(new Name(matName));

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 
 namespace Veldetor.Engine.Tests
@@ -11,7 +13,8 @@ namespace Veldetor.Engine.Tests
 
         /// <summary>
         /// Runs body on the fixture's thread with the fixture's engine, or with a new
-        /// multi-threaded one that is shut down (its bloom component removed) afterwards.
+        /// multi-threaded one that is shut down (its bloom component removed) afterwards. Views
+        /// still open at the end are deleted.
         /// </summary>
         public static void WithEngine(EngineFixture fixture, bool bMultithread, System.Action<Engine, TestGame> body)
         {
@@ -23,6 +26,12 @@ namespace Veldetor.Engine.Tests
                     try { body(engine, fixture.Game); }
                     finally
                     {
+                        // Views the body left open would draw in later tests.
+                        foreach (View view in (List<View>)typeof(Engine).GetField("m_Views", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine))
+                        {
+                            view.PendingDelete = true;
+                        }
+                        Run(engine, fixture.Game);
                         if (bMultithread)
                         {
                             engine.Shutdown();
@@ -83,11 +92,5 @@ namespace Veldetor.Engine.Tests
             return view;
         }
 
-        /// <summary>Deletes the view (gone after the next Synchronize) so later tests don't draw it.</summary>
-        public static void Close(Engine engine, TestGame game, params View[] views)
-        {
-            foreach (View view in views) view.PendingDelete = true;
-            Run(engine, game);
-        }
     }
 }

@@ -84,7 +84,6 @@ namespace Veldetor.Engine.Tests
                     Assert.Equal(1, loading.Opened);
                     Assert.Equal(1, loading.Closed);
                 }
-                TestFrame.Close(engine, game, view);
             });
         }
 
@@ -92,25 +91,23 @@ namespace Veldetor.Engine.Tests
         [Fact]
         public void LoadingAgainReplacesTheWorld()
         {
-            m_Fixture.Run(() =>
+            TestFrame.WithEngine(m_Fixture, false, (engine, game) =>
             {
-                Engine engine = m_Fixture.Engine;
-                View view = TestFrame.LitView(engine, out World world);
+                TestFrame.LitView(engine, out World world);
                 string mesh = TestContent.StaticMesh("reloadbox");
                 TestContent.SceneActor sun = new TestContent.SceneActor("DirectionalLightActor", "Name", "Sun");
                 world.RequestLoad(TestContent.Scene("reload1", Box("A", mesh, "{X:0 Y:0 Z:-10}"), sun), null, null);
-                TestFrame.Run(engine, m_Fixture.Game, 2);
-                Assert.True(TestFrame.Lum(TestFrame.Pixels(m_Fixture.Game), 160, 120) > 600);
+                TestFrame.Run(engine, game, 2);
+                Assert.True(TestFrame.Lum(TestFrame.Pixels(game), 160, 120) > 600);
 
                 world.RequestLoad(TestContent.Scene("reload2", Box("B", mesh, "{X:-3 Y:0 Z:-10}"), sun), null, null);
-                TestFrame.Run(engine, m_Fixture.Game, 2);
+                TestFrame.Run(engine, game, 2);
                 Assert.Null(world.FindActorByExportName("A"));
                 Assert.NotNull(world.FindActorByExportName("B"));
                 Assert.Equal(2, world.Actors.Count);
-                Color[] pixels = TestFrame.Pixels(m_Fixture.Game);
+                Color[] pixels = TestFrame.Pixels(game);
                 Assert.Equal(0, TestFrame.Lum(pixels, 160, 120));
                 Assert.True(TestFrame.Lum(pixels, 80, 120) > 600);
-                TestFrame.Close(engine, m_Fixture.Game, view);
             });
         }
     }
