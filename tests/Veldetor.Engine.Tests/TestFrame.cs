@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 
 namespace Veldetor.Engine.Tests
@@ -8,6 +10,41 @@ namespace Veldetor.Engine.Tests
     public static class TestFrame
     {
         public const float Dt = 1f / 60f;
+
+        /// <summary>
+        /// Runs body on the fixture's thread with the fixture's engine, or with a new
+        /// multi-threaded one that is shut down (its bloom component removed) afterwards. Views
+        /// still open at the end are deleted.
+        /// </summary>
+        public static void WithEngine(EngineFixture fixture, bool bMultithread, System.Action<Engine, TestGame> body)
+        {
+            try
+            {
+                fixture.Run(() =>
+                {
+                    Engine engine = bMultithread ? new Engine(fixture.Game, fixture.Game.Content, true) : fixture.Engine;
+                    try { body(engine, fixture.Game); }
+                    finally
+                    {
+                        // Views the body left open would draw in later tests.
+                        foreach (View view in (List<View>)typeof(Engine).GetField("m_Views", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine))
+                        {
+                            view.PendingDelete = true;
+                        }
+                        Run(engine, fixture.Game);
+                        if (bMultithread)
+                        {
+                            engine.Shutdown();
+                            fixture.Game.Components.Remove(System.Linq.Enumerable.Last(System.Linq.Enumerable.OfType<BloomComponent>(fixture.Game.Components)));
+                        }
+                    }
+                });
+            }
+            finally
+            {
+                if (bMultithread) fixture.Restore();
+            }
+        }
 
         public static void Run(Engine engine, TestGame game, int frames = 1)
         {
@@ -54,6 +91,7 @@ namespace Veldetor.Engine.Tests
             view.World = world;
             return view;
         }
+
 
         /// <summary>Deletes the view (gone after the next Synchronize) so later tests don't draw it.</summary>
         public static void Close(Engine engine, TestGame game, params View[] views)
