@@ -12,9 +12,8 @@ namespace Veldetor.Engine.Tests
         private Color Centre()
         {
             Engine e = m_Fixture.Engine;
-            e.MainThreadUpdate(0.016f); e.Tick(0.016f, 0.016f); m_Fixture.Game.DrawFrame(); e.Synchronize();
-            Color[] px = new Color[TestGame.Width * TestGame.Height];
-            m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+            TestFrame.Run(e, m_Fixture.Game);
+            Color[] px = TestFrame.Pixels(m_Fixture.Game);
             return px[120 * TestGame.Width + 160];
         }
 

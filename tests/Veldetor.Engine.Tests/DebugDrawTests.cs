@@ -13,9 +13,8 @@ namespace Veldetor.Engine.Tests
         private Color[] Frame()
         {
             Engine e = m_Fixture.Engine;
-            e.MainThreadUpdate(0.016f); e.Tick(0.016f, 0.016f); m_Fixture.Game.DrawFrame(); e.Synchronize();
-            Color[] pixels = new Color[TestGame.Width * TestGame.Height];
-            m_Fixture.Game.GraphicsDevice.GetBackBufferData(pixels);
+            TestFrame.Run(e, m_Fixture.Game);
+            Color[] pixels = TestFrame.Pixels(m_Fixture.Game);
             return pixels;
         }
 

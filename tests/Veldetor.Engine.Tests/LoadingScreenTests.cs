@@ -20,9 +20,8 @@ namespace Veldetor.Engine.Tests
 
         private Color Frame(Engine e)
         {
-            e.MainThreadUpdate(0.016f); e.Tick(0.016f, 0.016f); m_Fixture.Game.DrawFrame(); e.Synchronize();
-            Color[] px = new Color[TestGame.Width * TestGame.Height];
-            m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+            TestFrame.Run(e, m_Fixture.Game);
+            Color[] px = TestFrame.Pixels(m_Fixture.Game);
             return px[120 * TestGame.Width + 160];
         }
 
@@ -65,7 +64,9 @@ namespace Veldetor.Engine.Tests
                     finally
                     {
                         e.Shutdown();
-                        game.Components.Remove(game.Components.OfType<BloomComponent>().Last());
+                        BloomComponent bloom = game.Components.OfType<BloomComponent>().Last();
+                        game.Components.Remove(bloom);
+                        bloom.Dispose();
                     }
                 });
             }

@@ -21,9 +21,8 @@ namespace Veldetor.Engine.Tests
             DebugDrawer d = world.GetDebugDrawer();
             d.DrawDebugLine(new Vector3(90, -1, 0), new Vector3(90, 1, 0), Color.Red);
             d.DrawDebugLine(new Vector3(90, 0, -1), new Vector3(90, 0, 1), Color.Red);
-            e.MainThreadUpdate(0.016f); e.Tick(0.016f, 0.016f); m_Fixture.Game.DrawFrame(); e.Synchronize();
-            Color[] px = new Color[TestGame.Width * TestGame.Height];
-            m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+            TestFrame.Run(e, m_Fixture.Game);
+            Color[] px = TestFrame.Pixels(m_Fixture.Game);
             return px;
         }
 

@@ -35,7 +35,10 @@ namespace Veldetor.Engine.Tests
                         if (bMultithread)
                         {
                             engine.Shutdown();
-                            fixture.Game.Components.Remove(System.Linq.Enumerable.Last(System.Linq.Enumerable.OfType<BloomComponent>(fixture.Game.Components)));
+                            // Disposed here, on the device's thread: its finalizer would wait for this thread.
+                            BloomComponent bloom = System.Linq.Enumerable.Last(System.Linq.Enumerable.OfType<BloomComponent>(fixture.Game.Components));
+                            fixture.Game.Components.Remove(bloom);
+                            bloom.Dispose();
                         }
                     }
                 });

@@ -26,7 +26,7 @@ namespace Veldetor.Engine.Tests
         private void Frame()
         {
             Engine e = m_Fixture.Engine;
-            e.MainThreadUpdate(0.016f); e.Tick(0.016f, 0.016f); m_Fixture.Game.DrawFrame(); e.Synchronize();
+            TestFrame.Run(e, m_Fixture.Game);
         }
 
         [Fact]
@@ -47,8 +47,7 @@ namespace Veldetor.Engine.Tests
                 screen.AddUIObject(label, new Vector2(20, 50), true);
                 Frame();
                 Frame();
-                Color[] px = new Color[320 * 240];
-                m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+                Color[] px = TestFrame.Pixels(m_Fixture.Game);
 
                 Assert.Equal(11f, label.TextWidth);
                 foreach (Point p in new[] { new Point(20, 48), new Point(29, 59), new Point(32, 48) })

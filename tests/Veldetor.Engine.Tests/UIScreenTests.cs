@@ -113,8 +113,7 @@ namespace Veldetor.Engine.Tests
                 ui.SetInAsyncProcess(true);
                 Frame();
                 Frame();
-                Color[] px = new Color[320 * 240];
-                m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+                Color[] px = TestFrame.Pixels(m_Fixture.Game);
                 Assert.Equal(Color.Red, px[15 * 320 + 15]);
                 Assert.Equal(Color.Lime, px[15 * 320 + 175]);
                 Assert.Equal(Color.Black, px[15 * 320 + 35]);

@@ -22,7 +22,7 @@ namespace Veldetor.Engine.Tests
         private void Frame()
         {
             Engine e = m_Fixture.Engine;
-            e.MainThreadUpdate(0.016f); e.Tick(0.016f, 0.016f); m_Fixture.Game.DrawFrame(); e.Synchronize();
+            TestFrame.Run(e, m_Fixture.Game);
         }
 
         [Fact]
