@@ -56,30 +56,6 @@ namespace Veldetor.Engine.Tests
             });
         }
 
-        /// <summary>A destroyed actor leaves the world, is no longer drawn and gives back its mesh.</summary>
-        [Fact]
-        public void DestroyRemovesActorProxyAndMeshReference()
-        {
-            TestFrame.WithEngine(m_Fixture, false, (engine, game) =>
-            {
-                TestFrame.LitView(engine, out World world);
-                string asset = TestContent.StaticMesh("destroybox");
-                StaticMeshActor actor = TestFrame.Mesh(world, asset, new Vector3(0, 0, -10));
-                TestFrame.Run(engine, game, 2);
-                Assert.True(Lum(game, 160) > 600);
-                StaticMesh mesh = engine.GetStaticMesh(new Name(asset));
-                Assert.Equal(3, mesh.RefCount);
-
-                actor.Destroy();
-                TestFrame.Run(engine, game, 2);
-                Assert.DoesNotContain(actor, world.Actors);
-                Assert.Null(actor.World);
-                Assert.Equal(0, Lum(game, 160));
-                Assert.Equal(1, mesh.RefCount);
-                engine.ReleaseStaticMesh(mesh);
-            });
-        }
-
         /// <summary>
         /// Properties parse into location, rotation and class properties; states end before the
         /// next begins (the first has no end); the world adds an actor once and finds actors.

@@ -9,14 +9,6 @@ namespace Veldetor.Engine.Tests
         private readonly EngineFixture m_Fixture;
         public BloomTests(EngineFixture fixture) { m_Fixture = fixture; }
 
-        private Color Centre()
-        {
-            Engine e = m_Fixture.Engine;
-            TestFrame.Run(e, m_Fixture.Game);
-            Color[] px = TestFrame.Pixels(m_Fixture.Game);
-            return px[120 * TestGame.Width + 160];
-        }
-
         [Fact]
         public void BloomBrightensTheSceneAndOffLeavesItPlain()
         {
@@ -28,15 +20,15 @@ namespace Veldetor.Engine.Tests
                 e.ClearColor = new Color(128, 128, 128);
                 try
                 {
-                    Color on = Centre();
+                    Color on = TestFrame.Centre(e, m_Fixture.Game);
                     Assert.True(on.R > 170 && on.R == on.G && on.G == on.B, on.ToString());
 
                     e.SetBloomEnabled(false);
-                    Assert.Equal(new Color(128, 128, 128), Centre());
+                    Assert.Equal(new Color(128, 128, 128), TestFrame.Centre(e, m_Fixture.Game));
 
                     e.SetBloomEnabled(true);
                     e.SetBloomSettings(new BloomSettings("Half", 1f, 4f, 1f, 0.5f, 1f, 1f));
-                    Color half = Centre();
+                    Color half = TestFrame.Centre(e, m_Fixture.Game);
                     Assert.InRange(half.R, 63, 65);
                 }
                 finally
@@ -44,8 +36,7 @@ namespace Veldetor.Engine.Tests
                     e.ClearColor = Color.Black;
                     e.SetBloomEnabled(true);
                     e.SetBloomSettings(BloomSettings.PresetSettings[0]);
-                    view.PendingDelete = true;
-                    Centre();
+                    TestFrame.Close(e, m_Fixture.Game, view);
                 }
             });
         }

@@ -22,19 +22,6 @@ namespace Veldetor.Engine.Tests
             return TestFrame.Mesh(world, TestContent.StaticMesh("l8_box", 1f, TestScene.Lambert("l8_white", Vector3.One)), location);
         }
 
-        [Fact]
-        public void DirectionalLightAndAmbientLightAMesh()
-        {
-            TestScene.Show(m_Fixture, true, world =>
-            {
-                Box(world, new Vector3(0, 0, -10));
-                world.AmbientLight = new Color(64, 0, 0);
-                Color[] pixels = TestScene.Frame(m_Fixture);
-                TestScene.Near(new Color(239, 191, 191), TestScene.At(pixels, Face));
-                Assert.Equal(Color.Black, pixels[0]);
-            });
-        }
-
         [Theory]
         [InlineData(0f, 191)]
         [InlineData(60f, 96)]

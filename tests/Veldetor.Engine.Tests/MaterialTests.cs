@@ -1,4 +1,3 @@
-using System;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -17,12 +16,6 @@ namespace Veldetor.Engine.Tests
             m_Fixture = fixture;
         }
 
-        private static string Save(string name, Material material)
-        {
-            GC.SuppressFinalize(material);
-            return TestContent.Object(name, material);
-        }
-
         /// <summary>
         /// Each kind on a box without its own texture (the default diffuse texture, 0.75 grey):
         /// unlit colour even without lights; cube-map Lambert lit in its diffuse colour (no cube
@@ -39,7 +32,7 @@ namespace Veldetor.Engine.Tests
                 Material material = kind == "unlit" ? new MaterialUnlit { Color = Vector3.UnitX }
                     : kind == "cubemap" ? new MaterialLambertCubeMap { DiffuseColor = Vector3.UnitY, SpecularIntensity = 0 }
                     : new CheckpointIndicatorMaterial();
-                TestFrame.Mesh(world, TestContent.StaticMesh("l11_" + kind, 1f, Save("l11_" + kind + "_mat", material)), new Vector3(0, 0, -10));
+                TestFrame.Mesh(world, TestContent.StaticMesh("l11_" + kind, 1f, TestContent.Object("l11_" + kind + "_mat", material)), new Vector3(0, 0, -10));
                 TestScene.Near(new Color(r, g, b), TestScene.At(TestScene.Frame(m_Fixture), Face));
             });
         }
@@ -88,7 +81,7 @@ namespace Veldetor.Engine.Tests
             TestScene.Show(m_Fixture, false, world =>
             {
                 Engine engine = m_Fixture.Engine;
-                string tick = Save("l11_tick", new CheckpointIndicatorMaterial());
+                string tick = TestContent.Object("l11_tick", new CheckpointIndicatorMaterial());
                 string mesh = TestContent.StaticMesh("l11_tickbox", 1f, tick);
                 TestFrame.Mesh(world, mesh, new Vector3(-2, 0, -10));
                 TestScene.Frame(m_Fixture, 3);
@@ -115,7 +108,7 @@ namespace Veldetor.Engine.Tests
         {
             TestScene.Show(m_Fixture, true, world =>
             {
-                string skate = Save("l11_skate", new SkateMaterial { TopColor1 = Vector3.UnitX, TopColor2 = Vector3.UnitY, SpecularIntensity = 0 });
+                string skate = TestContent.Object("l11_skate", new SkateMaterial { TopColor1 = Vector3.UnitX, TopColor2 = Vector3.UnitY, SpecularIntensity = 0 });
                 SkeletalMeshTests.Actor(world, skate, null);
                 TestScene.Near(new Color(63, 192, 0), TestScene.At(TestScene.Frame(m_Fixture), Face));
             });

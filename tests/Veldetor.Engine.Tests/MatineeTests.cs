@@ -15,23 +15,18 @@ namespace Veldetor.Engine.Tests
             public override void CalcCamera(Camera camera) { Matinee.CalcCamera(camera); }
         }
 
+        /// <summary>A frame with a red cross at (90, 0, 0), read back.</summary>
         private Color[] Frame(World world)
         {
-            Engine e = m_Fixture.Engine;
             DebugDrawer d = world.GetDebugDrawer();
             d.DrawDebugLine(new Vector3(90, -1, 0), new Vector3(90, 1, 0), Color.Red);
             d.DrawDebugLine(new Vector3(90, 0, -1), new Vector3(90, 0, 1), Color.Red);
-            TestFrame.Run(e, m_Fixture.Game);
-            Color[] px = TestFrame.Pixels(m_Fixture.Game);
-            return px;
+            return TestScene.Frame(m_Fixture, 1);
         }
 
         private static bool RedNear(Color[] px, int cx, int cy)
         {
-            for (int y = cy - 3; y <= cy + 3; y++)
-                for (int x = cx - 3; x <= cx + 3; x++)
-                    if (px[y * TestGame.Width + x] == Color.Red) return true;
-            return false;
+            return TestFrame.Any(px, new Rectangle(cx - 3, cy - 3, 7, 7), c => c == Color.Red);
         }
 
         [Fact]
@@ -41,22 +36,18 @@ namespace Veldetor.Engine.Tests
             {
                 Engine e = m_Fixture.Engine;
                 World world = e.CreateWorld();
-                View view = e.CreateView(new Rectangle(0, 0, 320, 240));
-                view.World = world;
                 MatineeActor matinee = new MatineeActor();
                 matinee.SetLocation(new Vector3(100, 0, 0));
                 matinee.SetRotation(Quaternion.CreateFromAxisAngle(Vector3.Up, MathHelper.PiOver2));
                 CutsceneController pc = new CutsceneController { Matinee = matinee };
-                LocalPlayer player = new LocalPlayer(PlayerIndex.Three);
-                player.SetView(view);
+                LocalPlayer player = TestFrame.AddPlayer(e, PlayerIndex.Three, world);
                 player.SetPlayerController(pc);
-                e.LocalPlayers.Add(player);
                 world.AddActor(matinee);
                 world.AddActor(pc);
 
                 Color[] px = Frame(world);
                 Matrix expected = Matrix.CreateLookAt(new Vector3(100, 0, 0), new Vector3(99, 0, 0), Vector3.Up);
-                Matrix actual = e.GetViewProxy(view.Id).ViewMatrix;
+                Matrix actual = e.GetViewProxy(player.PlayerView.Id).ViewMatrix;
                 for (int i = 0; i < 16; i++) Assert.Equal(expected[i], actual[i], 4);
                 Assert.True(RedNear(px, 160, 120));
 
@@ -65,9 +56,7 @@ namespace Veldetor.Engine.Tests
                 Assert.False(RedNear(px, 160, 120));
                 Assert.True(RedNear(px, 218, 120));
 
-                e.LocalPlayers.Remove(player);
-                view.PendingDelete = true;
-                Frame(world);
+                TestFrame.RemovePlayers(e, m_Fixture.Game, player);
             });
         }
     }

@@ -23,19 +23,13 @@ namespace Veldetor.Engine.Tests
         }
 
         private World m_World;
-        private View m_View;
         private LocalPlayer m_Player;
 
         private PlayerController Start(PlayerController pc)
         {
-            Engine e = m_Fixture.Engine;
-            m_World = e.CreateWorld();
-            m_View = e.CreateView(new Rectangle(0, 0, 320, 240));
-            m_View.World = m_World;
-            m_Player = new LocalPlayer(PlayerIndex.Two);
-            m_Player.SetView(m_View);
+            m_World = m_Fixture.Engine.CreateWorld();
+            m_Player = TestFrame.AddPlayer(m_Fixture.Engine, PlayerIndex.Two, m_World);
             m_Player.SetPlayerController(pc);
-            e.LocalPlayers.Add(m_Player);
             m_World.AddActor(pc);
             Frame(0.016f, new KeyboardState(), new GamePadState());
             return pc;
@@ -47,13 +41,6 @@ namespace Veldetor.Engine.Tests
             e.MainThreadUpdate(dt);
             m_Player.UpdatePlayerInput(dt, ref kb, ref pad);
             e.Tick(dt, dt); m_Fixture.Game.DrawFrame(); e.Synchronize();
-        }
-
-        private void Stop()
-        {
-            m_Fixture.Engine.LocalPlayers.Remove(m_Player);
-            m_View.PendingDelete = true;
-            Frame(0.016f, new KeyboardState(), new GamePadState());
         }
 
         private static void Near(Vector3 expected, Vector3 actual)
@@ -79,11 +66,11 @@ namespace Veldetor.Engine.Tests
                 Assert.True(Quaternion.Dot(yaw, pc.Rotation) > 0.99999f);
                 Matrix r = Matrix.CreateFromQuaternion(pc.Rotation);
                 Matrix expected = Matrix.CreateLookAt(pc.Location, pc.Location + r.Forward, r.Up);
-                Assert.Equal(expected, m_Fixture.Engine.GetViewProxy(m_View.Id).ViewMatrix);
+                Assert.Equal(expected, m_Fixture.Engine.GetViewProxy(m_Player.PlayerView.Id).ViewMatrix);
 
                 Frame(0.1f, new KeyboardState(Keys.W, Keys.S, Keys.A, Keys.D, Keys.Up, Keys.Down), new GamePadState());
                 Assert.Equal(new[] { 0f, 0f, 0f, 0f }, new[] { pc.Input.AxisForward, pc.Input.AxisRight, pc.Input.AxisLookUp, pc.Input.AxisLookRight });
-                Stop();
+                TestFrame.RemovePlayers(m_Fixture.Engine, m_Fixture.Game, m_Player);
             });
         }
 
@@ -102,7 +89,7 @@ namespace Veldetor.Engine.Tests
                 Frame(0.1f, new KeyboardState(Keys.W), new GamePadState());
                 float s = 5f * (float)Math.Sqrt(0.5);
                 Near(new Vector3(-5 - s, s, 0), pc.Location);
-                Stop();
+                TestFrame.RemovePlayers(m_Fixture.Engine, m_Fixture.Game, m_Player);
             });
         }
 
@@ -130,7 +117,7 @@ namespace Veldetor.Engine.Tests
                 Assert.Null(a.Controller);
                 Assert.Null(pc.HUD);
                 Assert.Equal(1, hud.Destroys);
-                Stop();
+                TestFrame.RemovePlayers(m_Fixture.Engine, m_Fixture.Game, m_Player);
             });
         }
     }

@@ -11,12 +11,6 @@ namespace Veldetor.Engine.Tests
         private readonly EngineFixture m_Fixture;
         public RagdollTests(EngineFixture fixture) { m_Fixture = fixture; }
 
-        private void Frame()
-        {
-            Engine e = m_Fixture.Engine;
-            TestFrame.Run(e, m_Fixture.Game);
-        }
-
         [Fact]
         public void RagdollStartsAndEndsOnTheComponentAndItsRenderProxy()
         {
@@ -29,26 +23,26 @@ namespace Veldetor.Engine.Tests
                 Assert.False(avatar.AvatarComponent.IsRagdollActive);
 
                 world.AddActor(avatar);
-                Frame();
+                TestFrame.Run(m_Fixture);
                 WorldProxy proxyWorld = m_Fixture.Engine.GetWorldProxy(world.Id);
                 int id = world.AvatarBuffer.Keys.Single();
                 AvatarProxy proxy = Assert.IsType<AvatarProxy>(proxyWorld.GetRenderProxy(id));
                 Assert.False(proxy.RagdollActive);
 
                 avatar.InitRagdoll(new Vector3(0, 5, 0));
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.True(avatar.AvatarComponent.IsRagdollActive);
                 Assert.True(proxy.RagdollActive);
                 Assert.NotNull(proxyWorld.GetAvatarData(id).BoneTransforms);
 
                 avatar.EndRagdoll();
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.False(avatar.AvatarComponent.IsRagdollActive);
                 Assert.False(proxy.RagdollActive);
 
                 avatar.InitRagdoll(Vector3.Zero);
                 avatar.Destroy();
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.False(avatar.AvatarComponent.IsRagdollActive);
                 Assert.Equal(0, proxyWorld.TotalProxies);
             });

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -11,46 +10,6 @@ namespace Veldetor.Engine.Tests
         private readonly EngineFixture m_Fixture;
         public ReaderTests(EngineFixture fixture) { m_Fixture = fixture; }
 
-        /// <summary>
-        /// Writes an uncompressed xnb with one type reader under the content root and returns its asset name.
-        /// </summary>
-        internal static string WriteXnb(string asset, string readerType, Action<BinaryWriter> body)
-        {
-            string path = Path.Combine(AppContext.BaseDirectory, "Content", asset + ".xnb");
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            MemoryStream data = new MemoryStream();
-            BinaryWriter w = new BinaryWriter(data);
-            w.Write7BitEncodedInt(1);
-            w.Write(readerType);
-            w.Write(0);
-            w.Write7BitEncodedInt(0);
-            w.Write7BitEncodedInt(1);
-            body(w);
-            w.Flush();
-            using (BinaryWriter file = new BinaryWriter(File.Create(path)))
-            {
-                file.Write(new[] { (byte)'X', (byte)'N', (byte)'B', (byte)'w', (byte)5, (byte)0 });
-                file.Write((int)data.Length + 10);
-                file.Write(data.ToArray());
-            }
-            return asset;
-        }
-
-        internal static string WriteScene(string asset, int status, params string[][] actors)
-        {
-            return WriteXnb(asset, "Veldetor.Engine.SceneContentReader, Veldetor.Engine", w =>
-            {
-                w.Write(status);
-                w.Write(actors.Length);
-                foreach (string[] a in actors)
-                {
-                    w.Write(a[0]);
-                    w.Write((a.Length - 1) / 2);
-                    for (int i = 1; i < a.Length; i++) w.Write(a[i]);
-                }
-            });
-        }
-
         private static string WriteFile(string name, string text)
         {
             string path = Path.Combine(Path.GetTempPath(), "veldetor_t9_" + name);
@@ -61,10 +20,10 @@ namespace Veldetor.Engine.Tests
         [Fact]
         public void CompiledSceneLoadsThroughTheContentManager()
         {
-            string ok = WriteScene("TestData/Readers/Scene", 0,
-                new[] { "PointLightActor", "Name", "L1", "Location", "(1,2,3)", "Name", "L2" },
-                new[] { "Veldetor.Gameplay.TriggerActor" });
-            string bad = WriteScene("TestData/Readers/BadScene", 1, new[] { "PointLightActor" });
+            string ok = TestContent.Scene("readers_scene",
+                new TestContent.SceneActor("PointLightActor", "Name", "L1", "Location", "(1,2,3)", "Name", "L2"),
+                new TestContent.SceneActor("Veldetor.Gameplay.TriggerActor"));
+            string bad = TestContent.Scene("readers_badscene", 1, new TestContent.SceneActor("PointLightActor"));
 
             m_Fixture.Run(() =>
             {
@@ -118,19 +77,19 @@ namespace Veldetor.Engine.Tests
             Assert.Equal(0.5f, capsule.Radius);
             Assert.Equal(new Quaternion(0, 1, 0, 0), capsule.Rotation);
 
-            string asset = WriteXnb("TestData/Readers/Collision", "Veldetor.Engine.CollisionModelReader, Veldetor.Engine", w =>
-            {
-                w.Write(2);
-                w.Write("Veldetor.Engine.CollisionSphere");
-                w.Write(4);
-                w.Write("Radius"); w.Write("System.Single"); w.Write("1.5");
-                w.Write("Radius"); w.Write("System.Int32"); w.Write("9");
-                w.Write("Unknown"); w.Write("System.Single"); w.Write("7");
-                w.Write("Location"); w.Write("Microsoft.Xna.Framework.Vector3, Microsoft.Xna.Framework"); w.Write("{X:4 Y:5 Z:6}");
-                w.Write("Veldetor.Engine.CollisionBox");
-                w.Write(1);
-                w.Write("Height"); w.Write("System.Single"); w.Write("8");
-            });
+            TestContent.Xnb w = new TestContent.Xnb();
+            w.Id(TestContent.Of(typeof(CollisionModelReader)));
+            w.Write(2);
+            w.Write("Veldetor.Engine.CollisionSphere");
+            w.Write(4);
+            w.Write("Radius"); w.Write("System.Single"); w.Write("1.5");
+            w.Write("Radius"); w.Write("System.Int32"); w.Write("9");
+            w.Write("Unknown"); w.Write("System.Single"); w.Write("7");
+            w.Write("Location"); w.Write("Microsoft.Xna.Framework.Vector3, Microsoft.Xna.Framework"); w.Write("{X:4 Y:5 Z:6}");
+            w.Write("Veldetor.Engine.CollisionBox");
+            w.Write(1);
+            w.Write("Height"); w.Write("System.Single"); w.Write("8");
+            string asset = w.Save("readers_collision");
             m_Fixture.Run(() =>
             {
                 CollisionModel model = m_Fixture.Engine.Content.Load<CollisionModel>(asset);

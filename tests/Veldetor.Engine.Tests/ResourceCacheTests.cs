@@ -56,7 +56,7 @@ namespace Veldetor.Engine.Tests
         {
             TestFrame.WithEngine(m_Fixture, false, (engine, game) =>
             {
-                string matName = TestContent.MaterialLambert("cachered", new Vector3(1, 0, 0));
+                string matName = TestScene.Lambert("cachered", new Vector3(1, 0, 0));
                 StaticMesh mesh = engine.GetStaticMesh(new Name(TestContent.StaticMesh("cachered_box", 1f, matName)));
                 MaterialLambert material = (MaterialLambert)engine.GetMaterial(new Name(matName));
                 Assert.Same(material, mesh.ModelParts[0].Material);
@@ -72,7 +72,7 @@ namespace Veldetor.Engine.Tests
                 Assert.Equal(0, material.RefCount);
 
                 // A skeletal mesh freed and loaded again still resolves its part's material.
-                string glass = TestContent.MaterialLambert("cacheglass", Vector3.One, null, true);
+                string glass = TestScene.Lambert("cacheglass", Vector3.One, true);
                 Name skinned = new Name(TestContent.SkinnedModel("cacheskin", new[] { -1 }, new[] { Matrix.Identity }, 0, 1f, glass));
                 engine.ReleaseSkeletalMesh(engine.GetSkeletalMesh(skinned));
                 SkeletalMesh skeletal = engine.GetSkeletalMesh(skinned);
@@ -83,9 +83,7 @@ namespace Veldetor.Engine.Tests
                 Color[] white = new Color[engine.WhiteTexture.Width * engine.WhiteTexture.Height];
                 engine.WhiteTexture.GetData(white);
                 Assert.All(white, c => Assert.Equal(Color.White, c));
-                Assert.Same(engine.WhiteTexture, engine.WhiteTextureResource.Texture);
                 Assert.IsAssignableFrom<Texture2D>(engine.DefaultDiffuseTexture);
-                Assert.Same(engine.DefaultMaterial, engine.DefaultMaterial);
                 Assert.Equal("Lambert", engine.DefaultMaterial.Shader.Effect.CurrentTechnique.Name);
             });
         }

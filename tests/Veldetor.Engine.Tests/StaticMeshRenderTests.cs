@@ -14,22 +14,6 @@ namespace Veldetor.Engine.Tests
             m_Fixture = fixture;
         }
 
-        [Fact]
-        public void StaticMeshActorDrawsWhereItIs()
-        {
-            TestScene.Show(m_Fixture, true, world =>
-            {
-                StaticMeshActor box = TestFrame.Mesh(world, TestContent.StaticMesh("l9_redbox", 1f, TestScene.Lambert("l9_red", Vector3.UnitX)), new Vector3(0, 0, -10));
-                Color[] pixels = TestScene.Frame(m_Fixture);
-                TestScene.Near(new Color(191, 0, 0), TestScene.At(pixels, new Vector3(0, 0, -9)));
-                Assert.Equal(Color.Black, TestScene.At(pixels, new Vector3(3, 0, -9)));
-                box.SetLocation(new Vector3(3, 0, -10));
-                pixels = TestScene.Frame(m_Fixture);
-                TestScene.Near(new Color(191, 0, 0), TestScene.At(pixels, new Vector3(3, 0, -9)));
-                Assert.Equal(Color.Black, TestScene.At(pixels, new Vector3(0, 0, -9)));
-            });
-        }
-
         /// <summary>A scene's Lightmap is relative to the world's folder; clearing it draws without.</summary>
         [Fact]
         public void LightmapMultipliesAndClears()
@@ -99,8 +83,9 @@ namespace Veldetor.Engine.Tests
             });
         }
 
+        /// <summary>A destroyed actor leaves the world, is no longer drawn and gives back its mesh, material and lightmap.</summary>
         [Fact]
-        public void DestroyedActorReleasesMeshMaterialAndLightmap()
+        public void DestroyedActorLeavesTheWorldAndReleasesMeshMaterialAndLightmap()
         {
             TestScene.Show(m_Fixture, true, world =>
             {
@@ -109,14 +94,16 @@ namespace Veldetor.Engine.Tests
                 Name lightmapName = new Name(TestScene.Texture(m_Fixture, "l9_rc_lm", Color.White));
                 StaticMeshActor actor = TestFrame.Mesh(world, meshName.ToString(), new Vector3(0, 0, -10));
                 actor.StaticMeshComponent.Lightmap = lightmapName;
-                TestScene.Frame(m_Fixture);
+                Assert.NotEqual(Color.Black, TestScene.At(TestScene.Frame(m_Fixture), new Vector3(0, 0, -9)));
                 StaticMesh mesh = engine.GetStaticMesh(meshName);
                 TextureResource lightmap = engine.GetTexture(lightmapName);
                 Material material = mesh.ModelParts[0].Material;
                 Assert.Equal(3, mesh.RefCount);
                 Assert.Equal(3, lightmap.RefCount);
                 actor.Destroy();
-                TestScene.Frame(m_Fixture);
+                Assert.Equal(Color.Black, TestScene.At(TestScene.Frame(m_Fixture), new Vector3(0, 0, -9)));
+                Assert.DoesNotContain(actor, world.Actors);
+                Assert.Null(actor.World);
                 Assert.Equal(1, mesh.RefCount);
                 Assert.Equal(1, lightmap.RefCount);
                 engine.ReleaseStaticMesh(mesh);

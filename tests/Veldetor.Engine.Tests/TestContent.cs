@@ -167,21 +167,14 @@ namespace Veldetor.Engine.Tests
         /// <summary>
         /// Any object MonoGame reads with its own or the reflective readers: a Material subclass
         /// (e.g. new MaterialLambert { DiffuseColor = ... }), SkinningData, a Dictionary of clips.
+        /// The object is only written, so its finalizer (a material's releases) is suppressed.
         /// </summary>
         public static string Object(string name, object obj)
         {
+            GC.SuppressFinalize(obj);
             Xnb w = new Xnb();
             w.Value(typeof(object), obj);
             return w.Save(name);
-        }
-
-        /// <summary>A MaterialLambert with a colour and optionally a diffuse texture asset name.</summary>
-        public static string MaterialLambert(string name, Vector3 diffuseColor, string diffuseTexture = null, bool bAlphaBlend = false)
-        {
-            MaterialLambert material = new MaterialLambert { DiffuseColor = diffuseColor, AlphaBlend = bAlphaBlend };
-            typeof(MaterialLambert).GetProperty("DiffuseTextureSerializationHelper", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(material, diffuseTexture ?? "");
-            GC.SuppressFinalize(material);
-            return Object(name, material);
         }
 
         /// <summary>An animation set: clips by name (Content.Load&lt;Dictionary&lt;string, AnimationClip&gt;&gt;).</summary>
@@ -273,8 +266,9 @@ namespace Veldetor.Engine.Tests
         /// A box of half size h around the origin: 24 vertices (Position, Normal, TextureCoordinate 0
         /// and 1), 12 triangles clockwise from outside. With bSkinned the vertices carry
         /// BlendIndices (all bone) and BlendWeight (1, 0, 0, 0) instead of TextureCoordinate 1.
+        /// The box is moved by offset.
         /// </summary>
-        private static void WriteBoxBuffers(Xnb w, float h, bool bSkinned, int bone)
+        private static void WriteBoxBuffers(Xnb w, float h, bool bSkinned, int bone, Vector3 offset = default(Vector3))
         {
             VertexElement[] elements = bSkinned
                 ? new VertexDeclaration(new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
@@ -304,7 +298,7 @@ namespace Veldetor.Engine.Tests
                 Vector3[] corners = { n - u - v, n + u - v, n + u + v, n - u + v };
                 for (int i = 0; i < 4; i++)
                 {
-                    w.Write(corners[i] * h); w.Write(n); w.Write(uv[i].X); w.Write(uv[i].Y);
+                    w.Write(corners[i] * h + offset); w.Write(n); w.Write(uv[i].X); w.Write(uv[i].Y);
                     if (bSkinned) { w.Write(new byte[] { (byte)bone, 0, 0, 0 }); w.Write(1f); w.Write(0f); w.Write(0f); w.Write(0f); }
                     else { w.Write(uv[i].X); w.Write(uv[i].Y); }
                 }
@@ -321,27 +315,11 @@ namespace Veldetor.Engine.Tests
         /// <summary>
         /// A static mesh (StaticMesh.ReadData layout): one box part of half size h using the named
         /// material (null: the engine default), and no collision shapes of its own. Unless
-        /// collision is null, "&lt;name&gt;_collision" is written too (default: a box and a sphere).
+        /// bCollisionFile is false, "&lt;name&gt;_collision" is written too (default: a box and a sphere).
         /// </summary>
         public static string StaticMesh(string name, float h = 1f, string material = null, Shape[] collision = null, bool bCollisionFile = true)
         {
-            Xnb w = new Xnb();
-            w.Id(Of(typeof(StaticMeshReader)));
-            w.Write(0);
-            w.Write(Vector3.One * h);
-            w.Write(Vector3.Zero);
-            w.Id(Mg("SingleReader"));
-            w.Write(h * (float)Math.Sqrt(3));
-            w.Write(-Vector3.One * h);
-            w.Write(Vector3.One * h);
-            w.Write(1);
-            w.Write("Box");
-            w.Write(12);
-            w.Write(24);
-            w.Write(material ?? "");
-            WriteBoxBuffers(w, h, false, 0);
-            w.Write(0);
-            string asset = w.Save(name);
+            string asset = StaticMeshParts(name, (Vector3.Zero, h, material));
             if (bCollisionFile)
             {
                 CollisionModel(name + "_collision", collision ?? BoxAndSphere(h));
@@ -369,9 +347,15 @@ namespace Veldetor.Engine.Tests
         /// <summary>A binary scene (SceneContent.ReadSceneFromBinary layout).</summary>
         public static string Scene(string name, params SceneActor[] actors)
         {
+            return Scene(name, 0, actors);
+        }
+
+        /// <summary>A binary scene with the export status it starts with (0: good, else it is read as empty).</summary>
+        public static string Scene(string name, int status, params SceneActor[] actors)
+        {
             Xnb w = new Xnb();
             w.Id(Of(typeof(SceneContentReader)));
-            w.Write(0);
+            w.Write(status);
             w.Write(actors.Length);
             foreach (SceneActor actor in actors)
             {
@@ -381,8 +365,6 @@ namespace Veldetor.Engine.Tests
             }
             return w.Save(name);
         }
-
-        // ---- Writers added for jobs 8-14: a plain texture and a static mesh of several parts ----
 
         /// <summary>A 1x1 texture of one colour (Texture2DReader).</summary>
         public static string Texture(string name, Color color)
@@ -395,8 +377,8 @@ namespace Veldetor.Engine.Tests
         }
 
         /// <summary>
-        /// A static mesh with one box part per (offset, half size, material name or null), laid out
-        /// as StaticMesh writes its single box; no collision shapes and no _collision file.
+        /// A static mesh (StaticMesh.ReadData layout) with one box part per (offset, half size,
+        /// material name or null); no collision shapes of its own and no _collision file.
         /// </summary>
         public static string StaticMeshParts(string name, params (Vector3 Offset, float H, string Material)[] parts)
         {
@@ -415,40 +397,10 @@ namespace Veldetor.Engine.Tests
             foreach (var part in parts)
             {
                 w.Write("Box"); w.Write(12); w.Write(24); w.Write(part.Material ?? "");
-                WriteOffsetBox(w, part.H, part.Offset);
+                WriteBoxBuffers(w, part.H, false, 0, part.Offset);
             }
             w.Write(0);
             return w.Save(name);
-        }
-
-        /// <summary>WriteBoxBuffers' static box (Position, Normal, two TextureCoordinates) moved by offset.</summary>
-        private static void WriteOffsetBox(Xnb w, float h, Vector3 offset)
-        {
-            w.Id(Mg("VertexBufferReader"));
-            w.Need(Mg("VertexDeclarationReader"));
-            w.Write(40);
-            w.Write(4);
-            int[] usages = { (int)VertexElementUsage.Position, (int)VertexElementUsage.Normal, (int)VertexElementUsage.TextureCoordinate, (int)VertexElementUsage.TextureCoordinate };
-            int[] formats = { (int)VertexElementFormat.Vector3, (int)VertexElementFormat.Vector3, (int)VertexElementFormat.Vector2, (int)VertexElementFormat.Vector2 };
-            int[] offsets = { 0, 12, 24, 32 };
-            for (int e = 0; e < 4; e++) { w.Write(offsets[e]); w.Write(formats[e]); w.Write(usages[e]); w.Write(e == 3 ? 1 : 0); }
-            w.Write(24u);
-            Vector3[] axes = { Vector3.UnitX, -Vector3.UnitX, Vector3.UnitY, -Vector3.UnitY, Vector3.UnitZ, -Vector3.UnitZ };
-            Vector2[] uv = { new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0), new Vector2(0, 0) };
-            foreach (Vector3 n in axes)
-            {
-                Vector3 u = new Vector3(n.Y, n.Z, n.X);
-                Vector3 v = Vector3.Cross(n, u);
-                Vector3[] corners = { n - u - v, n + u - v, n + u + v, n - u + v };
-                for (int i = 0; i < 4; i++) { w.Write(corners[i] * h + offset); w.Write(n); w.Write(uv[i].X); w.Write(uv[i].Y); w.Write(uv[i].X); w.Write(uv[i].Y); }
-            }
-            w.Id(Mg("IndexBufferReader"));
-            w.Write(true);
-            w.Write(36 * 2);
-            for (short f = 0; f < 6; f++)
-            {
-                foreach (short i in new short[] { 0, 2, 1, 0, 3, 2 }) w.Write((short)(f * 4 + i));
-            }
         }
     }
 }

@@ -60,6 +60,12 @@ namespace Veldetor.Engine.Tests
             }
         }
 
+        /// <summary>Runs frames of the fixture's engine.</summary>
+        public static void Run(EngineFixture fixture, int frames = 1)
+        {
+            Run(fixture.Engine, fixture.Game, frames);
+        }
+
         /// <summary>The back buffer after the last frame.</summary>
         public static Color[] Pixels(TestGame game)
         {
@@ -68,11 +74,27 @@ namespace Veldetor.Engine.Tests
             return pixels;
         }
 
+        /// <summary>Runs a frame and reads the centre pixel back.</summary>
+        public static Color Centre(Engine engine, TestGame game)
+        {
+            Run(engine, game);
+            return Pixels(game)[TestGame.Height / 2 * TestGame.Width + TestGame.Width / 2];
+        }
+
         /// <summary>Brightness (R+G+B) at x, y of a read-back.</summary>
         public static int Lum(Color[] pixels, int x, int y)
         {
             Color c = pixels[y * TestGame.Width + x];
             return c.R + c.G + c.B;
+        }
+
+        /// <summary>Whether any pixel of area in a read-back matches.</summary>
+        public static bool Any(Color[] pixels, Rectangle area, System.Func<Color, bool> match)
+        {
+            for (int y = area.Top; y < area.Bottom; y++)
+                for (int x = area.Left; x < area.Right; x++)
+                    if (match(pixels[y * TestGame.Width + x])) return true;
+            return false;
         }
 
         /// <summary>A StaticMeshActor with the given mesh asset at location.</summary>
@@ -95,6 +117,27 @@ namespace Veldetor.Engine.Tests
             return view;
         }
 
+        /// <summary>A local player added to the engine, with a view (full screen unless bounds) of world.</summary>
+        public static LocalPlayer AddPlayer(Engine engine, PlayerIndex index, World world, Rectangle? bounds = null)
+        {
+            View view = engine.CreateView(bounds ?? new Rectangle(0, 0, TestGame.Width, TestGame.Height));
+            view.World = world;
+            LocalPlayer player = new LocalPlayer(index);
+            player.SetView(view);
+            engine.LocalPlayers.Add(player);
+            return player;
+        }
+
+        /// <summary>Removes the local players and deletes their views (gone after the frame this runs).</summary>
+        public static void RemovePlayers(Engine engine, TestGame game, params LocalPlayer[] players)
+        {
+            foreach (LocalPlayer player in players)
+            {
+                engine.LocalPlayers.Remove(player);
+                player.PlayerView.PendingDelete = true;
+            }
+            Run(engine, game);
+        }
 
         /// <summary>Deletes the view (gone after the next Synchronize) so later tests don't draw it.</summary>
         public static void Close(Engine engine, TestGame game, params View[] views)

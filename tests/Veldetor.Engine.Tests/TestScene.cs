@@ -32,7 +32,7 @@ namespace Veldetor.Engine.Tests
         /// <summary>Runs frames (two by default: proxies get the game's data a frame late) and reads the back buffer.</summary>
         public static Color[] Frame(EngineFixture fixture, int frames = 2)
         {
-            TestFrame.Run(fixture.Engine, fixture.Game, frames);
+            TestFrame.Run(fixture, frames);
             return TestFrame.Pixels(fixture.Game);
         }
 
@@ -50,7 +50,6 @@ namespace Veldetor.Engine.Tests
         {
             MaterialLambert material = new MaterialLambert { DiffuseColor = color, SpecularIntensity = 0, AlphaBlend = bAlphaBlend };
             typeof(MaterialLambert).GetProperty("DiffuseTextureSerializationHelper", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(material, texture);
-            GC.SuppressFinalize(material);
             return TestContent.Object(name, material);
         }
 

@@ -23,31 +23,19 @@ namespace Veldetor.Engine.Tests
             }
         }
 
-        private void Frame()
-        {
-            Engine e = m_Fixture.Engine;
-            TestFrame.Run(e, m_Fixture.Game);
-        }
-
         [Fact]
         public void LabelWritesGlyphsThroughTheRegisteredFont()
         {
             m_Fixture.Run(() =>
             {
                 Engine e = m_Fixture.Engine;
-                View view = e.CreateView(new Rectangle(0, 0, 320, 240));
-                view.World = e.CreateWorld();
-                LocalPlayer player = new LocalPlayer(PlayerIndex.One);
-                player.SetView(view);
-                e.LocalPlayers.Add(player);
+                LocalPlayer player = TestFrame.AddPlayer(e, PlayerIndex.One, e.CreateWorld());
                 BlockFont font = new BlockFont();
                 e.UIManager.RegisterTextureFont(9, font);
                 UIBaseScreen screen = e.UIManager.OpenScreen(typeof(UIBaseScreen));
                 UITextureFontLabel label = new UITextureFontLabel { Font = e.UIManager.GetTextureFont(9), Text = "Ai", Color = Color.Red };
                 screen.AddUIObject(label, new Vector2(20, 50), true);
-                Frame();
-                Frame();
-                Color[] px = TestFrame.Pixels(m_Fixture.Game);
+                Color[] px = TestScene.Frame(m_Fixture);
 
                 Assert.Equal(11f, label.TextWidth);
                 foreach (Point p in new[] { new Point(20, 48), new Point(29, 59), new Point(32, 48) })
@@ -56,15 +44,11 @@ namespace Veldetor.Engine.Tests
                     Assert.Equal(Color.Black, px[p.Y * 320 + p.X]);
 
                 label.Visible = false;
-                Frame();
-                m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+                px = TestScene.Frame(m_Fixture, 1);
                 Assert.Equal(Color.Black, px[50 * 320 + 25]);
 
                 screen.Close();
-                e.LocalPlayers.Remove(player);
-                Frame();
-                view.PendingDelete = true;
-                Frame();
+                TestFrame.RemovePlayers(e, m_Fixture.Game, player);
             });
         }
 

@@ -22,32 +22,6 @@ namespace Veldetor.Engine.Tests
             public bool MappingDown(int mapping, GamePadState pad) { return m_InputMapping[mapping].ThumbSticks[0].IsDown(ref pad); }
         }
 
-        private void Frame(float dt = 0.016f)
-        {
-            Engine e = m_Fixture.Engine;
-            e.MainThreadUpdate(dt); e.Tick(dt, dt); m_Fixture.Game.DrawFrame(); e.Synchronize();
-        }
-
-        private LocalPlayer AddPlayer(PlayerIndex index, World world, Rectangle bounds)
-        {
-            View view = m_Fixture.Engine.CreateView(bounds);
-            view.World = world;
-            LocalPlayer player = new LocalPlayer(index);
-            player.SetView(view);
-            m_Fixture.Engine.LocalPlayers.Add(player);
-            return player;
-        }
-
-        private void RemovePlayers(params LocalPlayer[] players)
-        {
-            foreach (LocalPlayer p in players)
-            {
-                m_Fixture.Engine.LocalPlayers.Remove(p);
-                p.PlayerView.PendingDelete = true;
-            }
-            Frame();
-        }
-
         [Fact]
         public void ScreensOpenOnUpdateOnlyTheTopOneHasFocusAndClosedOnesAreDestroyed()
         {
@@ -55,16 +29,16 @@ namespace Veldetor.Engine.Tests
             {
                 UIManager ui = m_Fixture.Engine.UIManager;
                 World world = m_Fixture.Engine.CreateWorld();
-                LocalPlayer player = AddPlayer(PlayerIndex.Four, world, new Rectangle(0, 0, 320, 240));
+                LocalPlayer player = TestFrame.AddPlayer(m_Fixture.Engine, PlayerIndex.Four, world);
                 Screen a = (Screen)ui.OpenScreen(player, typeof(Screen));
                 Assert.Equal(0, a.Opens);
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.Equal(new[] { 1, 1, 1 }, new[] { a.Opens, a.Updates, a.Gains });
 
                 Screen b = (Screen)ui.OpenScreen(player, typeof(Screen));
                 Screen dropped = (Screen)ui.OpenScreen(player, typeof(Screen));
                 dropped.Close();
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.True(b.HasFocus);
                 Assert.False(a.HasFocus);
                 Assert.Equal(1, a.Losts);
@@ -73,25 +47,25 @@ namespace Veldetor.Engine.Tests
 
                 b.Close();
                 a.Hide();
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.Equal(1, b.Destroys);
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.True(a.HasFocus);
                 Assert.Equal(2, a.Updates);
 
                 player.PlayerView.World = null;
                 Screen waiting = (Screen)ui.OpenScreen(player, typeof(Screen));
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.Equal(0, waiting.Opens);
                 player.PlayerView.World = world;
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.Equal(1, waiting.Opens);
 
                 a.Close();
                 waiting.Close();
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.Equal(1, a.Destroys);
-                RemovePlayers(player);
+                TestFrame.RemovePlayers(m_Fixture.Engine, m_Fixture.Game, player);
             });
         }
 
@@ -102,8 +76,8 @@ namespace Veldetor.Engine.Tests
             {
                 UIManager ui = m_Fixture.Engine.UIManager;
                 World world = m_Fixture.Engine.CreateWorld();
-                LocalPlayer left = AddPlayer(PlayerIndex.One, world, new Rectangle(0, 0, 160, 240));
-                LocalPlayer right = AddPlayer(PlayerIndex.Two, world, new Rectangle(160, 0, 160, 240));
+                LocalPlayer left = TestFrame.AddPlayer(m_Fixture.Engine, PlayerIndex.One, world, new Rectangle(0, 0, 160, 240));
+                LocalPlayer right = TestFrame.AddPlayer(m_Fixture.Engine, PlayerIndex.Two, world, new Rectangle(160, 0, 160, 240));
                 UIBaseScreen sl = ui.OpenScreen(left, typeof(Screen));
                 UIBaseScreen sr = ui.OpenScreen(right, typeof(Screen));
                 sl.AddUIObject(new UIColorQuad { Width = 20, Height = 20, Color = Color.Red }, new Vector2(10, 10), true);
@@ -111,9 +85,7 @@ namespace Veldetor.Engine.Tests
                 UIColorQuad spinner = new UIColorQuad { Width = 10, Height = 10, Color = Color.Blue, Position = new Vector2(300, 220), Visible = true };
                 ui.SetAsyncProcessObject(spinner);
                 ui.SetInAsyncProcess(true);
-                Frame();
-                Frame();
-                Color[] px = TestFrame.Pixels(m_Fixture.Game);
+                Color[] px = TestScene.Frame(m_Fixture);
                 Assert.Equal(Color.Red, px[15 * 320 + 15]);
                 Assert.Equal(Color.Lime, px[15 * 320 + 175]);
                 Assert.Equal(Color.Black, px[15 * 320 + 35]);
@@ -121,16 +93,15 @@ namespace Veldetor.Engine.Tests
 
                 ui.SetInAsyncProcess(false);
                 sr.Hide();
-                Frame();
-                m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+                px = TestScene.Frame(m_Fixture, 1);
                 Assert.Equal(Color.Black, px[225 * 320 + 305]);
                 Assert.Equal(Color.Black, px[15 * 320 + 175]);
 
                 ui.SetAsyncProcessObject(null);
                 sl.Close();
                 sr.Close();
-                Frame();
-                RemovePlayers(left, right);
+                TestFrame.Run(m_Fixture);
+                TestFrame.RemovePlayers(m_Fixture.Engine, m_Fixture.Game, left, right);
             });
         }
 

@@ -29,44 +29,31 @@ namespace Veldetor.Engine.Tests
             return Enumerable.Range(0, buttons.Length).Where(i => buttons[i].State == UIButtonState.Focused).ToArray();
         }
 
-        private void Frame()
-        {
-            Engine e = m_Fixture.Engine;
-            TestFrame.Run(e, m_Fixture.Game);
-        }
-
         [Fact]
         public void ButtonListOnAScreenLaysOutFocusesAndClicks()
         {
             m_Fixture.Run(() =>
             {
                 Engine e = m_Fixture.Engine;
-                View view = e.CreateView(new Rectangle(0, 0, 320, 240));
-                view.World = e.CreateWorld();
-                LocalPlayer player = new LocalPlayer(PlayerIndex.One);
-                player.SetView(view);
-                e.LocalPlayers.Add(player);
+                LocalPlayer player = TestFrame.AddPlayer(e, PlayerIndex.One, e.CreateWorld());
                 UIBaseScreen screen = e.UIManager.OpenScreen(typeof(UIBaseScreen));
                 UIButtonList list = List(3, out UIButton[] buttons);
                 int clicked = -1;
                 buttons[1].OnClick = () => clicked = 1;
                 screen.AddUIObject(list, new Vector2(10, 10), true);
-                Frame();
+                TestFrame.Run(m_Fixture);
 
                 Assert.Equal(new[] { 0f, 22f, 45f }, buttons.Select(b => b.Position.Y));
                 Assert.Equal(new Vector2(10, 55), buttons[2].AbsolutePosition);
                 Assert.Equal(new[] { 0 }, FocusedOnes(buttons));
                 Assert.True(list.NavigateNextElement());
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.Equal(new[] { 1 }, FocusedOnes(buttons));
                 Assert.True(list.ClickFocusedElement());
                 Assert.Equal(1, clicked);
 
                 screen.Close();
-                e.LocalPlayers.Remove(player);
-                Frame();
-                view.PendingDelete = true;
-                Frame();
+                TestFrame.RemovePlayers(e, m_Fixture.Game, player);
             });
         }
 
@@ -150,41 +137,29 @@ namespace Veldetor.Engine.Tests
             {
                 Engine e = m_Fixture.Engine;
                 World world = e.CreateWorld();
-                View view = e.CreateView(new Rectangle(0, 0, 320, 240));
-                view.World = world;
-                LocalPlayer player = new LocalPlayer(PlayerIndex.One);
-                player.SetView(view);
+                LocalPlayer player = TestFrame.AddPlayer(e, PlayerIndex.One, world);
                 PlayerController pc = new PlayerController();
                 player.SetPlayerController(pc);
-                e.LocalPlayers.Add(player);
                 world.AddActor(pc);
                 UIBaseScreen screen = pc.OpenScreen(typeof(UIBaseScreen));
                 UIObject3D marker = new UIObject3D { Location = new Vector3(0, 0, -10) };
                 marker.AddChildObject(new UIColorQuad { Width = 6, Height = 6, Centered = true, Color = Color.Red, Visible = true });
                 screen.AddUIObject(marker, Vector2.Zero, true);
-                Color[] px = new Color[320 * 240];
-                Frame();
-                Frame();
-                m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+                Color[] px = TestScene.Frame(m_Fixture);
                 Assert.Equal(Color.Red, px[120 * 320 + 160]);
 
                 marker.Location = new Vector3(5.52f / 2, 0, -10);
-                Frame();
-                m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+                px = TestScene.Frame(m_Fixture, 1);
                 Assert.Equal(Color.Black, px[120 * 320 + 160]);
                 Assert.Equal(Color.Red, px[120 * 320 + 240]);
                 Assert.Equal(240f, marker.Position.X, 0);
 
                 marker.Location = new Vector3(5.52f / 2, 0, 10);
-                Frame();
-                m_Fixture.Game.GraphicsDevice.GetBackBufferData(px);
+                px = TestScene.Frame(m_Fixture, 1);
                 Assert.DoesNotContain(px, c => c == Color.Red);
 
                 screen.Close();
-                e.LocalPlayers.Remove(player);
-                Frame();
-                view.PendingDelete = true;
-                Frame();
+                TestFrame.RemovePlayers(e, m_Fixture.Game, player);
             });
         }
     }

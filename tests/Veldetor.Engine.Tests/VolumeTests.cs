@@ -19,12 +19,6 @@ namespace Veldetor.Engine.Tests
             public override void Untouch(Actor a) { if (a != this) Events.Add("untouch " + a.Name); }
         }
 
-        private void Frame()
-        {
-            Engine e = m_Fixture.Engine;
-            TestFrame.Run(e, m_Fixture.Game);
-        }
-
         [Fact]
         public void TriggerTouchesOnceOnEntryAndUntouchesOnExit()
         {
@@ -39,22 +33,22 @@ namespace Veldetor.Engine.Tests
                 walker.SetLocation(new Vector3(0, 0, 0));
                 world.AddActor(trigger);
                 world.AddActor(walker);
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.Empty(trigger.Events);
 
                 string name = walker.Name.ToString();
                 walker.SetLocation(new Vector3(11, 0, 0));
-                Frame();
+                TestFrame.Run(m_Fixture);
                 walker.SetLocation(new Vector3(12.6f, 0, 0));
-                Frame();
+                TestFrame.Run(m_Fixture);
                 walker.SetLocation(new Vector3(11.6f, 0, 1.6f));
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.Equal(new[] { "touch " + name, "untouch " + name }, trigger.Events);
 
                 walker.SetLocation(new Vector3(10, 1, 0));
-                Frame();
+                TestFrame.Run(m_Fixture);
                 walker.Destroy();
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.Equal(3, trigger.Events.Count);
             });
         }
@@ -71,7 +65,7 @@ namespace Veldetor.Engine.Tests
                 Assert.Empty(world.PhysicWorld.Simulation.RigidBodies);
 
                 world.AddActor(wall);
-                Frame();
+                TestFrame.Run(m_Fixture);
 
                 RigidBody body = Assert.Single(world.PhysicWorld.Simulation.RigidBodies);
                 Assert.Equal(MotionType.Static, body.MotionType);
@@ -85,7 +79,7 @@ namespace Veldetor.Engine.Tests
                 wall.BoxVolumeComponent.SetBlocking(true);
                 Assert.Single(world.PhysicWorld.Simulation.RigidBodies);
                 wall.Destroy();
-                Frame();
+                TestFrame.Run(m_Fixture);
                 Assert.Empty(world.PhysicWorld.Simulation.RigidBodies);
             });
         }

@@ -20,11 +20,12 @@ namespace Veldetor.Engine.Tests
             public override void Update(float fDeltaTime) { Updates++; }
         }
 
-        public class LoadingScreen : UIBaseScreen
+        public class LoadingScreen : UIScreenTests.Screen
         {
-            public int Opened, Closed;
-            public override void Open(LocalPlayer localPlayer) { Opened++; base.Open(localPlayer); }
-            public override void Close() { Closed++; base.Close(); }
+            public LoadingScreen()
+            {
+                AddUIObject(new UIColorQuad { Width = 320, Height = 240, Color = Color.Lime }, Vector2.Zero, true);
+            }
         }
 
         private static TestContent.SceneActor Box(string name, string mesh, string location)
@@ -35,7 +36,6 @@ namespace Veldetor.Engine.Tests
         /// <summary>
         /// RequestLoad builds the scene's actors by class name and properties, then the GameInfo,
         /// then calls the delegate; an actor the delegate moves is drawn where it was moved to.
-        /// Multi-threaded, the loading screen opens for the load and closes after it.
         /// </summary>
         [Theory]
         [InlineData(false)]
@@ -44,7 +44,6 @@ namespace Veldetor.Engine.Tests
         {
             TestFrame.WithEngine(m_Fixture, bMultithread, (engine, game) =>
             {
-                LoadingScreen loading = bMultithread ? (LoadingScreen)engine.UIManager.SetLoadingScreen(typeof(LoadingScreen)) : null;
                 string mesh = TestContent.StaticMesh("loadbox");
                 string map = TestContent.Scene("loadmap",
                     Box("Box1", mesh, "{X:0 Y:0 Z:50}"),
@@ -79,11 +78,38 @@ namespace Veldetor.Engine.Tests
                 Color[] pixels = TestFrame.Pixels(game);
                 Assert.True(TestFrame.Lum(pixels, 160, 120) > 600);
                 Assert.Equal(0, TestFrame.Lum(pixels, 40, 120));
-                if (bMultithread)
-                {
-                    Assert.Equal(1, loading.Opened);
-                    Assert.Equal(1, loading.Closed);
-                }
+            });
+        }
+
+        /// <summary>
+        /// Multi-threaded, a load shows the loading screen (drawn over the world) while it runs
+        /// and for five frames after, and destroys the screens opened for that world.
+        /// </summary>
+        [Fact]
+        public void WorldLoadShowsTheLoadingScreenForFiveFramesAndDestroysThatWorldsScreens()
+        {
+            string map = TestContent.Scene("loadingempty");
+            TestFrame.WithEngine(m_Fixture, true, (engine, game) =>
+            {
+                World world = engine.CreateWorld();
+                LocalPlayer player = TestFrame.AddPlayer(engine, PlayerIndex.One, world);
+                LoadingScreen loading = (LoadingScreen)engine.UIManager.SetLoadingScreen(typeof(LoadingScreen));
+                UIScreenTests.Screen menu = (UIScreenTests.Screen)engine.UIManager.OpenScreen(player, typeof(UIScreenTests.Screen));
+                Assert.Equal(Color.Black, TestFrame.Centre(engine, game));
+                Assert.Equal(1, menu.Opens);
+
+                World loaded = null;
+                Assert.True(world.RequestLoad(map, null, w => loaded = w));
+                Assert.False(world.RequestLoad(map, null, null));
+                Assert.Equal(Color.Lime, TestFrame.Centre(engine, game));
+                Assert.Same(world, loaded);
+                Assert.Equal(1, menu.Destroys);
+                Assert.Equal(1, loading.Opens);
+                Assert.True(loading.Updates > 0);
+
+                for (int i = 0; i < 4; i++) Assert.Equal(Color.Lime, TestFrame.Centre(engine, game));
+                Assert.True(loading.IsPendingClose());
+                Assert.Equal(Color.Black, TestFrame.Centre(engine, game));
             });
         }
 
