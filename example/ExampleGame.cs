@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Veldetor.Engine;
 
@@ -19,18 +18,11 @@ namespace Veldetor.Example
         protected GraphicsDeviceManager m_Graphics;
         protected Engine m_Engine;
         protected bool m_bMultithread;
-        protected int m_iExitFrame;
-        protected int m_iFrame;
-        protected string m_Screenshot;
 
         /// <param name="bMultithread">run the engine's game update on its own thread</param>
-        /// <param name="iExitFrame">exit after this many frames; 0 runs until Escape</param>
-        /// <param name="screenshot">PNG file the last frame is saved to, or null</param>
-        public ExampleGame( bool bMultithread, int iExitFrame, string screenshot )
+        public ExampleGame( bool bMultithread )
         {
             m_bMultithread = bMultithread;
-            m_iExitFrame = iExitFrame;
-            m_Screenshot = screenshot;
 
             m_Graphics = new GraphicsDeviceManager( this );
             m_Graphics.PreferredBackBufferWidth = 1280;
@@ -119,30 +111,6 @@ namespace Veldetor.Example
             m_Engine.Tick( fDeltaTime, fDeltaTime );
             base.Draw( gameTime );
             m_Engine.Synchronize( );
-
-            if (++m_iFrame == m_iExitFrame)
-            {
-                if (m_Screenshot != null)
-                {
-                    SaveScreenshot( m_Screenshot );
-                }
-                Exit( );
-            }
-        }
-
-        protected void SaveScreenshot( string fileName )
-        {
-            int iWidth = GraphicsDevice.PresentationParameters.BackBufferWidth;
-            int iHeight = GraphicsDevice.PresentationParameters.BackBufferHeight;
-            Color[] pixels = new Color[iWidth * iHeight];
-            GraphicsDevice.GetBackBufferData( pixels );
-
-            using (Texture2D texture = new Texture2D( GraphicsDevice, iWidth, iHeight ))
-            using (FileStream stream = File.Create( fileName ))
-            {
-                texture.SetData( pixels );
-                texture.SaveAsPng( stream, iWidth, iHeight );
-            }
         }
 
         protected override void OnExiting( object sender, ExitingEventArgs args )

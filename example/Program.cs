@@ -1,36 +1,28 @@
 using System;
-using System.Globalization;
 
 namespace Veldetor.Example
 {
     /// <summary>
-    /// Starts the example game. Switches: --multithread (engine game thread), --frames N (exit after
-    /// N frames), --screenshot file.png (saves the back buffer on the last frame).
+    /// Starts the example game. Switch: --multithread (engine game thread).
     /// </summary>
     public static class Program
     {
         public static int Main( string[] args )
         {
             bool bMultithread = false;
-            int iFrames = 0;
-            string screenshot = null;
 
-            for (int i = 0; i < args.Length; i++)
+            foreach (string arg in args)
             {
-                if (args[i] == "--multithread")
+                if (arg == "--multithread")
                     bMultithread = true;
-                else if (args[i] == "--frames" && i + 1 < args.Length)
-                    iFrames = int.Parse( args[++i], CultureInfo.InvariantCulture );
-                else if (args[i] == "--screenshot" && i + 1 < args.Length)
-                    screenshot = args[++i];
                 else
                 {
-                    Console.Error.WriteLine( "usage: Veldetor.Example [--multithread] [--frames N] [--screenshot file.png]" );
+                    Console.Error.WriteLine( "usage: Veldetor.Example [--multithread]" );
                     return 1;
                 }
             }
 
-            using (ExampleGame game = new ExampleGame( bMultithread, iFrames, screenshot ))
+            using (ExampleGame game = new ExampleGame( bMultithread ))
             {
                 game.Run( );
             }

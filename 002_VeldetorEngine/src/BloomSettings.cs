@@ -8,9 +8,6 @@ namespace Veldetor.Engine
     {
         #region Members
 
-        /// <summary>Name of the preset, for display.</summary>
-        public readonly string Name;
-
         /// <summary>Brightness (0..1) above which a pixel blooms; 0 blooms the whole scene.</summary>
         public readonly float BloomThreshold;
 
@@ -33,9 +30,8 @@ namespace Veldetor.Engine
 
         #region Constructor
 
-        public BloomSettings( string name, float bloomThreshold, float blurAmount, float bloomIntensity, float baseIntensity, float bloomSaturation, float baseSaturation )
+        public BloomSettings( float bloomThreshold, float blurAmount, float bloomIntensity, float baseIntensity, float bloomSaturation, float baseSaturation )
         {
-            Name = name;
             BloomThreshold = bloomThreshold;
             BlurAmount = blurAmount;
             BloomIntensity = bloomIntensity;
@@ -49,15 +45,12 @@ namespace Veldetor.Engine
         #region Presets
 
         /// <summary>
-        /// The ready-made settings; the engine starts with the first.
+        /// The ready-made settings the engine starts with.
         /// </summary>
         public static BloomSettings[] PresetSettings =
         {
-            //                Name       Threshold  Blur   Bloom  Base   BloomSat  BaseSat
-            new BloomSettings("Default", 0.25f,     4.0f,  1.0f,  1.0f,  1.0f,     1.0f),
-            new BloomSettings("Soft",    0.0f,      3.0f,  0.75f, 1.0f,  1.0f,     1.0f),
-            new BloomSettings("Strong",  0.5f,      6.0f,  2.0f,  1.0f,  1.5f,     1.0f),
-            new BloomSettings("Subtle",  0.5f,      2.0f,  0.5f,  1.0f,  1.0f,     1.0f),
+            //                Threshold  Blur   Bloom  Base   BloomSat  BaseSat
+            new BloomSettings(0.25f,     4.0f,  1.0f,  1.0f,  1.0f,     1.0f),
         };
 
         #endregion

@@ -870,7 +870,7 @@ namespace Veldetor.Engine
                     m_UIManager.StartLoading();
 
                     // wait for game thread while we render loading screen and present back buffer
-                    while (!m_GameThreadEnd.WaitOne(500))
+                    while (!WaitForGameThread(500))
                     {
                         m_UIManager.RenderLoadingScreen();
                         Device.Present();
@@ -884,7 +884,7 @@ namespace Veldetor.Engine
                 else
                 {
                     // wait for game thread to be done
-                    m_GameThreadEnd.WaitOne();
+                    WaitForGameThread(Timeout.Infinite);
                 }
             }
 
@@ -916,6 +916,26 @@ namespace Veldetor.Engine
             // Cleared last, so the split wait above applies to the whole frame in which GameUpdate
             // set it.
             m_bIsLoading = false;
+        }
+
+        /// <summary>
+        /// Waits up to iTimeout ms (Timeout.Infinite: without end) for the game thread to end its
+        /// frame. Meanwhile it runs the device work the game thread queued for this thread:
+        /// MonoGame creates GPU resources on the thread that owns the device, where XNA let the
+        /// game thread create them, so the game thread's loads wait for this.
+        /// </summary>
+        private bool WaitForGameThread(int iTimeout)
+        {
+            int iStart = Environment.TickCount;
+            while (!m_GameThreadEnd.WaitOne(1))
+            {
+                m_RunDeviceThreadWork();
+                if (iTimeout != Timeout.Infinite && Environment.TickCount - iStart >= iTimeout)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>
@@ -1305,6 +1325,9 @@ namespace Veldetor.Engine
         protected volatile bool m_bIsLoading;
         protected AutoResetEvent m_GameThreadStart;
         protected AutoResetEvent m_GameThreadEnd;
+        /// <summary>MonoGame's internal Threading.Run: runs the work queued for the device's thread.</summary>
+        private static readonly Action m_RunDeviceThreadWork = (Action)Delegate.CreateDelegate(typeof(Action),
+            typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic));
         protected Thread m_GameThread;
         protected volatile bool m_bQuitGameThread;
 

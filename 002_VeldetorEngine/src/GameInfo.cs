@@ -16,18 +16,6 @@ namespace Veldetor.Engine
 
         #endregion
 
-        #region Properties
-
-        /// <summary>
-        /// World this game info belongs to; null before AssignedToWorld and after Dispose.
-        /// </summary>
-        public World World
-        {
-            get { return m_World; }
-        }
-
-        #endregion
-
         #region Methods
 
         public GameInfo()

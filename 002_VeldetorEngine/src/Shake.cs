@@ -114,8 +114,8 @@ namespace Veldetor.Engine
                 Vector3 CamX = Vector3.Zero;
                 Vector3 CamY = Vector3.Zero;
                 Vector3 CamZ = Vector3.Up;
-                // Offsets are applied along the camera's own axes (GetAxes gives forward, right,
-                // up), so X, Y and Z amplitudes are forward, right and up relative to the view.
+                // Offsets are applied along the camera's own axes, so X, Y and Z amplitudes are
+                // right, up and forward relative to the view, not to world space.
                 Utils.GetAxes(CamRot, out CamX, out CamY, out CamZ);
 
                 CamLoc += (vAdjust.X * CamX + vAdjust.Y * CamY + vAdjust.Z * CamZ);

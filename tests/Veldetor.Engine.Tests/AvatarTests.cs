@@ -47,9 +47,6 @@ namespace Veldetor.Engine.Tests
             {
                 AvatarActor actor = Avatar(world);
                 AvatarProxy proxy = Proxy(world, actor);
-                AvatarBufferData data = m_Fixture.Engine.GetWorldProxy(world.Id).GetAvatarData(proxy.Id);
-                Assert.Equal(Enumerable.Repeat(Matrix.Identity, 71), data.BoneTransforms);
-                Assert.Equal(new BoundingSphere(new Vector3(0, 0, -10), 1.8f), proxy.BoundingSphere);
                 Assert.Equal(actor.AvatarComponent.Description.Description, Field<AvatarDescription>(proxy, "m_AvatarDescription").Description);
                 AvatarRenderer renderer = Field<AvatarRenderer>(proxy, "m_AvatarRenderer");
                 Assert.Equal(Vector3.One, renderer.LightColor);

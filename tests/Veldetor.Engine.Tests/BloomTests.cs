@@ -27,7 +27,7 @@ namespace Veldetor.Engine.Tests
                     Assert.Equal(new Color(128, 128, 128), TestFrame.Centre(e, m_Fixture.Game));
 
                     e.SetBloomEnabled(true);
-                    e.SetBloomSettings(new BloomSettings("Half", 1f, 4f, 1f, 0.5f, 1f, 1f));
+                    e.SetBloomSettings(new BloomSettings(1f, 4f, 1f, 0.5f, 1f, 1f));
                     Color half = TestFrame.Centre(e, m_Fixture.Game);
                     Assert.InRange(half.R, 63, 65);
                 }

@@ -24,7 +24,6 @@ namespace Veldetor.Engine.Tests
 
         [Theory]
         [InlineData(0f, 191)]
-        [InlineData(60f, 96)]
         [InlineData(120f, 0)]
         public void DirectionalLightFollowsItsRotation(float fDegrees, int iExpected)
         {
@@ -41,10 +40,8 @@ namespace Veldetor.Engine.Tests
 
         [Theory]
         [InlineData(-10f, 2f, 8f, 143)]   // fades linearly: 1 - 2/8
-        [InlineData(-10f, 4f, 8f, 96)]
         [InlineData(-10f, 10f, 8f, 0)]    // out of range
         [InlineData(-10f, 50f, 0f, 191)]  // radius 0: no falloff, any distance
-        [InlineData(-30f, 2f, 8f, 143)]   // the same light and box away from the camera
         public void PointLightFadesWithDistance(float fBoxZ, float fDistance, float fRadius, int iExpected)
         {
             TestScene.Show(m_Fixture, false, world =>

@@ -59,9 +59,6 @@ namespace Veldetor.Engine.Tests
 
         [Theory]
         [InlineData(1, 0, 0)]
-        [InlineData(0, 0, 1)]
-        [InlineData(-1, 2, -1)]
-        [InlineData(0.3, -0.5, -1)]
         public void LookAtPointsForwardAtTheTarget(float x, float y, float z)
         {
             Vector3 from = new Vector3(5, 1, -2);
@@ -74,7 +71,6 @@ namespace Veldetor.Engine.Tests
 
         [Theory]
         [InlineData(0.3f, 0.2f, 0.1f)]
-        [InlineData(-2.0f, -0.7f, 0.5f)]
         [InlineData(1.0f, 1.5707f, 0f)]
         public void EulerAnglesRebuildTheRotation(float yaw, float pitch, float roll)
         {

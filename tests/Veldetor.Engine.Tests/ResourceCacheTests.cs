@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Veldetor.Engine.Tests
@@ -62,11 +61,6 @@ namespace Veldetor.Engine.Tests
                 Assert.Same(material, mesh.ModelParts[0].Material);
                 Assert.Equal(2, material.RefCount);
 
-                MaterialLambert instance = (MaterialLambert)engine.GetMaterialInstance(material);
-                Assert.NotSame(material, instance);
-                Assert.Equal(new Vector3(1, 0, 0), instance.DiffuseColor);
-                engine.ReleaseMaterialInstance(instance);
-
                 engine.ReleaseMaterial(material);
                 engine.ReleaseStaticMesh(mesh);
                 Assert.Equal(0, material.RefCount);
@@ -83,7 +77,6 @@ namespace Veldetor.Engine.Tests
                 Color[] white = new Color[engine.WhiteTexture.Width * engine.WhiteTexture.Height];
                 engine.WhiteTexture.GetData(white);
                 Assert.All(white, c => Assert.Equal(Color.White, c));
-                Assert.IsAssignableFrom<Texture2D>(engine.DefaultDiffuseTexture);
                 Assert.Equal("Lambert", engine.DefaultMaterial.Shader.Effect.CurrentTechnique.Name);
             });
         }

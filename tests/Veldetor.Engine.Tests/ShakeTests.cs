@@ -30,7 +30,6 @@ namespace Veldetor.Engine.Tests
             Assert.True(Vector3.Distance(expected, loc) < 1e-4f, loc + " vs " + expected);
             Assert.Equal(1f, fov);
 
-            Vector3 before = loc;
             Assert.False(shake.Update(ref loc, ref rot, ref fov, 1.0f));
             Assert.True(shake.Update(ref loc, ref rot, ref fov, 0.6f));
             Vector3 ended = loc;

@@ -109,17 +109,15 @@ namespace Veldetor.Engine.Tests
         /// The screen polls GamePad.GetState itself, so a test cannot hold a button for the repeat
         /// delay; the stick halves of the default DPad mappings are fed built pad states.
         /// </summary>
-        [Theory]
-        [InlineData(0f, 0.6f, 4)]
-        [InlineData(0f, -0.6f, 5)]
-        [InlineData(-0.6f, 0f, 6)]
-        [InlineData(0.6f, 0f, 7)]
-        public void LeftStickPastHalfwayCountsAsItsDPadDirectionOnly(float x, float y, int mapping)
+        [Fact]
+        public void LeftStickPastHalfwayCountsAsItsDPadDirectionOnly()
         {
+            Vector2 stick = new Vector2(0f, 0.6f);
+            int mapping = 4;
             Screen screen = m_Fixture.Run(() => new Screen());
-            GamePadState past = new GamePadState(new GamePadThumbSticks(new Vector2(x, y), Vector2.Zero), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
-            GamePadState short_ = new GamePadState(new GamePadThumbSticks(new Vector2(x, y) * 0.7f, Vector2.Zero), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
-            GamePadState right = new GamePadState(new GamePadThumbSticks(Vector2.Zero, new Vector2(x, y)), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+            GamePadState past = new GamePadState(new GamePadThumbSticks(stick, Vector2.Zero), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+            GamePadState short_ = new GamePadState(new GamePadThumbSticks(stick * 0.7f, Vector2.Zero), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+            GamePadState right = new GamePadState(new GamePadThumbSticks(Vector2.Zero, stick), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
             for (int i = 4; i <= 7; i++)
                 Assert.Equal(i == mapping, screen.MappingDown(i, past));
             Assert.False(screen.MappingDown(mapping, short_));

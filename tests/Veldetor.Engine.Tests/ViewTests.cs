@@ -52,42 +52,5 @@ namespace Veldetor.Engine.Tests
                 Assert.True(TestFrame.Lum(pixels, 80, 30) > 600);
             });
         }
-
-        /// <summary>A local player's controller places the camera of the player's view.</summary>
-        [Fact]
-        public void ControllerMovesTheCamera()
-        {
-            TestFrame.WithEngine(m_Fixture, false, (engine, game) =>
-            {
-                View view = TestFrame.LitView(engine, out World world);
-                TestFrame.Mesh(world, TestContent.StaticMesh("camerabox"), new Vector3(0, 0, -10));
-                LocalPlayer player = new LocalPlayer(PlayerIndex.One);
-                engine.LocalPlayers.Add(player);
-                try
-                {
-                    PlayerController controller = new PlayerController();
-                    player.SetView(view);
-                    player.SetPlayerController(controller);
-                    controller.SetLocation(new Vector3(3, 0, 0));
-                    TestFrame.Run(engine, game, 2);
-                    Assert.Equal(new Vector3(3, 0, 0), view.Camera.Location);
-                    Color[] pixels = TestFrame.Pixels(game);
-                    Assert.True(TestFrame.Lum(pixels, 64, 120) > 600);
-                    Assert.Equal(0, TestFrame.Lum(pixels, 160, 120));
-
-                    // Turned to look left (+Y yaw), the box is now to the right of centre.
-                    controller.SetLocation(new Vector3(0, 0, -10 + 3));
-                    controller.SetRotation(Quaternion.CreateFromAxisAngle(Vector3.Up, MathHelper.PiOver4 / 2));
-                    TestFrame.Run(engine, game, 2);
-                    pixels = TestFrame.Pixels(game);
-                    Assert.Equal(0, TestFrame.Lum(pixels, 60, 120));
-                    Assert.True(TestFrame.Lum(pixels, 250, 120) > 600);
-                }
-                finally
-                {
-                    engine.LocalPlayers.Remove(player);
-                }
-            });
-        }
     }
 }

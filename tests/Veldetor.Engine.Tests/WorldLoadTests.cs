@@ -1,4 +1,3 @@
-using System.Threading;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -14,10 +13,9 @@ namespace Veldetor.Engine.Tests
 
         public class TestGameInfo : GameInfo
         {
-            public static ManualResetEventSlim Assigned = new ManualResetEventSlim();
             public int Updates;
-            public override void AssignedToWorld(World world) { base.AssignedToWorld(world); Assigned.Set(); }
-            public override void Update(float fDeltaTime) { Updates++; }
+            public System.Action Spawn;
+            public override void Update(float fDeltaTime) { Updates++; Spawn?.Invoke(); Spawn = null; }
         }
 
         public class LoadingScreen : UIScreenTests.Screen
@@ -36,6 +34,8 @@ namespace Veldetor.Engine.Tests
         /// <summary>
         /// RequestLoad builds the scene's actors by class name and properties, then the GameInfo,
         /// then calls the delegate; an actor the delegate moves is drawn where it was moved to.
+        /// The meshes are not in the cache, so multi-threaded the game thread creates them, as it
+        /// does for an actor spawned during play.
         /// </summary>
         [Theory]
         [InlineData(false)]
@@ -44,8 +44,9 @@ namespace Veldetor.Engine.Tests
         {
             TestFrame.WithEngine(m_Fixture, bMultithread, (engine, game) =>
             {
-                string mesh = TestContent.StaticMesh("loadbox");
-                string map = TestContent.Scene("loadmap",
+                string mt = bMultithread ? "mt" : "";
+                string mesh = TestContent.StaticMesh("loadbox" + mt);
+                string map = TestContent.Scene("loadmap" + mt,
                     Box("Box1", mesh, "{X:0 Y:0 Z:50}"),
                     new TestContent.SceneActor("DirectionalLightActor", "Name", "Sun", "Color", "( 255 255 255)"),
                     new TestContent.SceneActor("PlayerStart", "Name", "Start", "Location", "{X:1 Y:2 Z:3}"));
@@ -53,7 +54,6 @@ namespace Veldetor.Engine.Tests
                 World world = engine.CreateWorld();
                 view.World = world;
                 int loaded = 0;
-                TestGameInfo.Assigned.Reset();
                 Assert.True(world.RequestLoad(map, typeof(TestGameInfo), w =>
                 {
                     loaded++;
@@ -64,13 +64,11 @@ namespace Veldetor.Engine.Tests
 
                 engine.MainThreadUpdate(TestFrame.Dt);
                 engine.Tick(TestFrame.Dt, TestFrame.Dt);
-                Assert.True(TestGameInfo.Assigned.Wait(5000));
                 game.DrawFrame();
                 engine.Synchronize();
                 Assert.Equal(1, loaded);
                 Assert.Equal(3, world.Actors.Count);
                 Assert.Equal(new Vector3(1, 2, 3), world.FindPlayerStart().Location);
-                Assert.Same(world, world.GameInfo.World);
 
                 TestFrame.Run(engine, game, 6);
                 Assert.Equal(1, loaded);
@@ -78,6 +76,11 @@ namespace Veldetor.Engine.Tests
                 Color[] pixels = TestFrame.Pixels(game);
                 Assert.True(TestFrame.Lum(pixels, 160, 120) > 600);
                 Assert.Equal(0, TestFrame.Lum(pixels, 40, 120));
+
+                string spawned = TestContent.StaticMesh("spawnbox" + mt);
+                ((TestGameInfo)world.GameInfo).Spawn = () => TestFrame.Mesh(world, spawned, new Vector3(-3, 0, -10));
+                TestFrame.Run(engine, game, 3);
+                Assert.True(TestFrame.Lum(TestFrame.Pixels(game), 80, 120) > 600);
             });
         }
 
