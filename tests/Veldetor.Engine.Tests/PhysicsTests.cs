@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Veldetor.Engine.Tests
 {
-    /// <summary>Job 14: physics bodies of static meshes, falling dynamic actors, debug drawing.</summary>
+    /// <summary>Job 14: physics bodies of static meshes, dynamic actors falling and landing, debug drawing.</summary>
     [Collection("Engine")]
     public class PhysicsTests
     {
@@ -18,7 +18,7 @@ namespace Veldetor.Engine.Tests
         }
 
         /// <summary>A mesh actor whose mesh also gives its collision component the body.</summary>
-        private static T Actor<T>(World world, string mesh, Vector3 location) where T : StaticMeshActor, new()
+        internal static T Actor<T>(World world, string mesh, Vector3 location) where T : StaticMeshActor, new()
         {
             T actor = new T();
             actor.StaticMeshComponent.StaticMeshName = new Name(mesh);
@@ -38,18 +38,26 @@ namespace Veldetor.Engine.Tests
             return false;
         }
 
-        [Fact]
-        public void DynamicMeshActorFalls()
+        /// <summary>
+        /// A dynamic box dropped onto a floor whose top is at y = -2 comes to rest on it and is
+        /// drawn there: a static mesh slab with a box collision model, one with no shapes (the
+        /// mesh's triangles collide), or the ground plane.
+        /// </summary>
+        [Theory]
+        [InlineData("box")]
+        [InlineData("triangles")]
+        [InlineData("plane")]
+        public void DroppedDynamicActorRestsOnTheFloor(string floor)
         {
             TestScene.Show(m_Fixture, true, world =>
             {
-                string mesh = TestContent.StaticMesh("l14_box", 1f, TestScene.Lambert("l14_red", Vector3.UnitX));
-                DynamicSMActor actor = Actor<DynamicSMActor>(world, mesh, new Vector3(0, 0, -20));
-                Assert.NotEqual(Color.Black, TestScene.At(TestScene.Frame(m_Fixture), new Vector3(0, 0, -19)));
-                Color[] pixels = TestScene.Frame(m_Fixture, 10);
-                Assert.InRange(actor.Location.Y, -4f, -2f);
-                Assert.NotEqual(Color.Black, TestScene.At(pixels, new Vector3(0, actor.Location.Y, -19)));
-                Assert.Equal(Color.Black, TestScene.At(pixels, new Vector3(0, 0, -19)));
+                if (floor == "plane") world.PhysicWorld.AddGroundPlane(Vector3.Up, -2);
+                else Actor<StaticMeshActor>(world, TestContent.StaticMesh("l14_floor_" + floor, 4f, null, floor == "box" ? TestContent.Box(4f) : new TestContent.Shape[0]), new Vector3(0, -6, -20));
+                string mesh = TestContent.StaticMesh("l14_drop", 0.5f, TestScene.Lambert("l14_red", Vector3.UnitX), TestContent.Box(0.5f));
+                DynamicSMActor actor = Actor<DynamicSMActor>(world, mesh, new Vector3(0, 3, -20));
+                Color[] pixels = TestScene.Frame(m_Fixture, 60);
+                Assert.InRange(actor.Location.Y, -1.55f, -1.45f);
+                TestScene.Near(new Color(192, 0, 0), TestScene.At(pixels, new Vector3(0, -1.5f, -19.5f)));
             });
         }
 

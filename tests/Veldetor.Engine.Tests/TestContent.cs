@@ -238,11 +238,14 @@ namespace Veldetor.Engine.Tests
         public static Shape[] BoxAndSphere(float h)
         {
             string s = (2 * h).ToString(System.Globalization.CultureInfo.InvariantCulture);
-            return new[]
-            {
-                new Shape("CollisionBox", "Width", s, "Height", s, "Length", s, "Location", "{X:0 Y:0 Z:0}"),
-                new Shape("CollisionSphere", "Radius", s, "Location", "{X:0 Y:" + s + " Z:0}"),
-            };
+            return new[] { Box(h)[0], new Shape("CollisionSphere", "Radius", s, "Location", "{X:0 Y:" + s + " Z:0}") };
+        }
+
+        /// <summary>A collision model of one box, the size of a mesh of half size h.</summary>
+        public static Shape[] Box(float h)
+        {
+            string s = (2 * h).ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return new[] { new Shape("CollisionBox", "Width", s, "Height", s, "Length", s, "Location", "{X:0 Y:0 Z:0}") };
         }
 
         private static void WriteCollision(Xnb w, Shape[] shapes)

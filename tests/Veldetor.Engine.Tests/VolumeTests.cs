@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DigitalRune.Physics;
 using Microsoft.Xna.Framework;
 using Veldetor.Gameplay;
 using Xunit;
@@ -53,8 +52,12 @@ namespace Veldetor.Engine.Tests
             });
         }
 
+        /// <summary>
+        /// A blocking volume (top at y = 8, its corner under the box) stops a dynamic box dropped
+        /// onto it; unblocked, it lets the box fall on. Destroyed, it leaves only the box's body.
+        /// </summary>
         [Fact]
-        public void BlockingVolumeCreatesItsBodyInTheWorldAndDropsItWhenUnblocked()
+        public void BlockingVolumeStopsADroppedActorUntilUnblocked()
         {
             m_Fixture.Run(() =>
             {
@@ -62,25 +65,19 @@ namespace Veldetor.Engine.Tests
                 BlockingVolumeActor wall = new BlockingVolumeActor();
                 wall.BoxVolumeComponent.SideLengths = new Vector3(2, 4, 6);
                 wall.SetLocation(new Vector3(5, 6, 7));
-                Assert.Empty(world.PhysicWorld.Simulation.RigidBodies);
-
                 world.AddActor(wall);
-                TestFrame.Run(m_Fixture);
+                string mesh = TestContent.StaticMesh("l16_box", 0.5f, null, TestContent.Box(0.5f));
+                DynamicSMActor box = PhysicsTests.Actor<DynamicSMActor>(world, mesh, new Vector3(5.8f, 12, 9.8f));
 
-                RigidBody body = Assert.Single(world.PhysicWorld.Simulation.RigidBodies);
-                Assert.Equal(MotionType.Static, body.MotionType);
-                Assert.Equal(new Vector3(5, 6, 7), body.Pose.Position.ToXna());
-                Vector3 max = new Vector3(float.MinValue);
-                foreach (var v in body.Shape.GetMesh(0.01f, 3).Vertices) max = Vector3.Max(max, v.ToXna());
-                Assert.Equal(new Vector3(1, 2, 3), max);
+                TestFrame.Run(m_Fixture, 60);
+                Assert.InRange(box.Location.Y, 8.45f, 8.55f);
 
                 wall.BoxVolumeComponent.SetBlocking(false);
-                Assert.Empty(world.PhysicWorld.Simulation.RigidBodies);
-                wall.BoxVolumeComponent.SetBlocking(true);
-                Assert.Single(world.PhysicWorld.Simulation.RigidBodies);
+                TestFrame.Run(m_Fixture, 20);
+                Assert.True(box.Location.Y < 4, "fell to " + box.Location.Y);
                 wall.Destroy();
                 TestFrame.Run(m_Fixture);
-                Assert.Empty(world.PhysicWorld.Simulation.RigidBodies);
+                Assert.Single(world.PhysicWorld.Simulation.RigidBodies);
             });
         }
     }

@@ -1,5 +1,8 @@
 // Stand-in for the physics library's geometric object, which is not available here: a shape placed
-// by a pose.
+// by a pose, for debug drawing and for the Jitter2 shapes it collides as.
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using RigidBodyShape = Jitter2.Collision.Shapes.RigidBodyShape;
 using DigitalRune.Geometry.Shapes;
 
 namespace DigitalRune.Geometry
@@ -27,6 +30,14 @@ namespace DigitalRune.Geometry
             Meshes.TriangleMesh mesh = Shape.GetMesh( fRelativeDistanceThreshold, iIterationLimit );
             mesh.Transform( Pose.ToMatrix44F() );
             return mesh;
+        }
+
+        /// <summary>
+        /// The shape's Jitter2 shapes with this object's pose applied before transform.
+        /// </summary>
+        internal void AddJitterShapes( List<RigidBodyShape> shapes, Matrix transform )
+        {
+            Shape.AddJitterShapes( shapes, Pose.ToXna() * transform );
         }
     }
 }

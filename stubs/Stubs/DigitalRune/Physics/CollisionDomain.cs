@@ -1,5 +1,6 @@
 // Stand-in for the physics library's collision domain (Simulation.CollisionDomain), which is not
-// available here. The stand-in simulation detects no collisions, so only the setting is kept.
+// available here. The stand-in Simulation's Jitter2 world detects the collisions; only the setting
+// is kept here.
 namespace DigitalRune.Physics
 {
     /// <summary>
@@ -8,7 +9,7 @@ namespace DigitalRune.Physics
     public class CollisionDomain
     {
         /// <summary>
-        /// Kept as set; there is no collision detection to spread over threads.
+        /// Whether each Jitter2 step spreads its work over Jitter2's worker threads.
         /// </summary>
         public bool EnableMultithreading { get; set; }
     }

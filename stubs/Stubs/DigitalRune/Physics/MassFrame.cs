@@ -1,5 +1,5 @@
-// Stand-in for the physics library's mass frame, which is not available here. The stand-in
-// simulation only applies accelerations, so only the mass is kept.
+// Stand-in for the physics library's mass frame, which is not available here. Only the mass is
+// kept: the stand-in Simulation gives it to the body's Jitter2 body, whose shapes give the inertia.
 using DigitalRune.Geometry.Shapes;
 using DigitalRune.Mathematics.Algebra;
 
@@ -24,7 +24,8 @@ namespace DigitalRune.Physics
 
         /// <summary>
         /// Mass properties of the scaled shape with the given total mass. The stand-in keeps only
-        /// the mass; shape, scale and the accuracy arguments have no use without collisions.
+        /// the mass; Jitter2 takes the inertia from the body's own shape and scale, and needs no
+        /// accuracy arguments.
         /// </summary>
         public static MassFrame FromShapeAndMass( Shape shape, Vector3F scale, float fMass, float fRelativeDistanceThreshold, int iIterationLimit )
         {

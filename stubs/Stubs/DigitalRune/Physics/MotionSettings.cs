@@ -8,12 +8,13 @@ namespace DigitalRune.Physics
     public class MotionSettings
     {
         /// <summary>
-        /// Linear speeds above this are clamped to it after every step.
+        /// Linear speeds above this are clamped to it before every step, after the force effects.
         /// </summary>
         public float MaxLinearVelocity { get; set; }
 
         /// <summary>
-        /// Kept as set; the stand-in bodies have no angular velocity to clamp.
+        /// Angular speeds (radians per second) of the Jitter2 bodies above this are clamped to it
+        /// before every step.
         /// </summary>
         public float MaxAngularVelocity { get; set; }
 

@@ -10,7 +10,7 @@ namespace DigitalRune.Physics
         Static,
         /// <summary>Moves by its own velocity; force effects do not act on it.</summary>
         Kinematic,
-        /// <summary>Moves by its velocity, which the force effects change.</summary>
+        /// <summary>Moves by its velocity, which the force effects and collisions change.</summary>
         Dynamic
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the physics library's rigid body, which is not available here. It carries what the
-// stand-in Simulation moves and what debug drawing reads.
+// stand-in Simulation hands on to its Jitter2 body and reads back, and what debug drawing reads.
 using DigitalRune.Geometry;
 using DigitalRune.Geometry.Shapes;
 using DigitalRune.Mathematics.Algebra;

@@ -1,4 +1,8 @@
-// Stand-in for the physics library's box shape, which is not available here.
+// Stand-in for the physics library's box shape, which is not available here; it collides as a
+// Jitter2 box.
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using RigidBodyShape = Jitter2.Collision.Shapes.RigidBodyShape;
 using DigitalRune.Geometry.Meshes;
 using DigitalRune.Mathematics.Algebra;
 
@@ -50,6 +54,16 @@ namespace DigitalRune.Geometry.Shapes
             mesh.Indices.AddRange( s_Indices );
 
             return mesh;
+        }
+
+        /// <summary>
+        /// A Jitter2 box of the same widths. A box with a width of zero has no volume; it adds
+        /// nothing and collides with nothing.
+        /// </summary>
+        internal override void AddJitterShapes( List<RigidBodyShape> shapes, Matrix transform )
+        {
+            if( m_Widths.X > 0 && m_Widths.Y > 0 && m_Widths.Z > 0 )
+                shapes.Add( Transformed( new Jitter2.Collision.Shapes.BoxShape( m_Widths.ToJitter() ), transform ) );
         }
     }
 }

@@ -1,5 +1,8 @@
-// Stand-in for the physics library's composite shape, which is not available here.
+// Stand-in for the physics library's composite shape, which is not available here; it collides as
+// the Jitter2 shapes of its children.
 using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using RigidBodyShape = Jitter2.Collision.Shapes.RigidBodyShape;
 using DigitalRune.Geometry.Meshes;
 
 namespace DigitalRune.Geometry.Shapes
@@ -27,6 +30,17 @@ namespace DigitalRune.Geometry.Shapes
                 mesh.Add( child.GetMesh( fRelativeDistanceThreshold, iIterationLimit ) );
             }
             return mesh;
+        }
+
+        /// <summary>
+        /// The Jitter2 shapes of all children, each placed by its pose.
+        /// </summary>
+        internal override void AddJitterShapes( List<RigidBodyShape> shapes, Matrix transform )
+        {
+            foreach( GeometricObject child in m_Children )
+            {
+                child.AddJitterShapes( shapes, transform );
+            }
         }
     }
 }

@@ -1,5 +1,9 @@
-// Stand-in for the physics library's sphere shape, which is not available here.
+// Stand-in for the physics library's sphere shape, which is not available here; it collides as a
+// Jitter2 sphere.
 using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using RigidBodyShape = Jitter2.Collision.Shapes.RigidBodyShape;
 using DigitalRune.Geometry.Meshes;
 using DigitalRune.Mathematics.Algebra;
 
@@ -46,6 +50,15 @@ namespace DigitalRune.Geometry.Shapes
             }
 
             return mesh;
+        }
+
+        /// <summary>
+        /// A Jitter2 sphere of the same radius; a radius of zero adds nothing.
+        /// </summary>
+        internal override void AddJitterShapes( List<RigidBodyShape> shapes, Matrix transform )
+        {
+            if( m_fRadius > 0 )
+                shapes.Add( Transformed( new Jitter2.Collision.Shapes.SphereShape( m_fRadius ), transform ) );
         }
 
         private Vector3F PointAt( int iRing, int iSegment )

@@ -1,4 +1,8 @@
-// Stand-in for the physics library's transformed shape, which is not available here.
+// Stand-in for the physics library's transformed shape, which is not available here; it collides as
+// its child's Jitter2 shapes placed by the child's pose.
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using RigidBodyShape = Jitter2.Collision.Shapes.RigidBodyShape;
 using DigitalRune.Geometry.Meshes;
 
 namespace DigitalRune.Geometry.Shapes
@@ -21,6 +25,14 @@ namespace DigitalRune.Geometry.Shapes
         public override TriangleMesh GetMesh( float fRelativeDistanceThreshold, int iIterationLimit )
         {
             return m_Child.GetMesh( fRelativeDistanceThreshold, iIterationLimit );
+        }
+
+        /// <summary>
+        /// The child's Jitter2 shapes placed by its pose.
+        /// </summary>
+        internal override void AddJitterShapes( List<RigidBodyShape> shapes, Matrix transform )
+        {
+            m_Child.AddJitterShapes( shapes, transform );
         }
     }
 }

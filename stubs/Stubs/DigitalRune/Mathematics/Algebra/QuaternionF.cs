@@ -1,6 +1,7 @@
 // Stand-in for the physics library's single-precision quaternion, which is not available here. It
-// only carries a rotation between XNA and the other stand-ins.
+// only carries a rotation between XNA, Jitter2 and the other stand-ins.
 using Microsoft.Xna.Framework;
+using Jitter2.LinearMath;
 
 namespace DigitalRune.Mathematics.Algebra
 {
@@ -35,6 +36,16 @@ namespace DigitalRune.Mathematics.Algebra
         public Quaternion ToXna()
         {
             return new Quaternion( X, Y, Z, W );
+        }
+
+        internal static QuaternionF FromJitter( JQuaternion q )
+        {
+            return new QuaternionF( q.W, q.X, q.Y, q.Z );
+        }
+
+        internal JQuaternion ToJitter()
+        {
+            return new JQuaternion( X, Y, Z, W );
         }
     }
 }

@@ -1,6 +1,8 @@
 // Stand-in for the physics library's single-precision 3D vector, which is not available here. Only
-// the members the engine calls, plus the arithmetic the other stand-ins need.
+// the members the engine calls, plus the arithmetic and the Jitter2 conversions the other
+// stand-ins need.
 using Microsoft.Xna.Framework;
+using Jitter2.LinearMath;
 
 namespace DigitalRune.Mathematics.Algebra
 {
@@ -61,6 +63,16 @@ namespace DigitalRune.Mathematics.Algebra
         public Vector3 ToXna()
         {
             return new Vector3( X, Y, Z );
+        }
+
+        internal static Vector3F FromJitter( JVector v )
+        {
+            return new Vector3F( v.X, v.Y, v.Z );
+        }
+
+        internal JVector ToJitter()
+        {
+            return new JVector( X, Y, Z );
         }
 
         public static Vector3F operator +( Vector3F a, Vector3F b )

@@ -1,5 +1,5 @@
-// Stand-in for the physics library's uniform material, which is not available here. Without
-// collision response there are no contacts for a material to act on, so it carries no values.
+// Stand-in for the physics library's uniform material, which is not available here. It carries no
+// values: contacts take Jitter2's default friction and restitution.
 namespace DigitalRune.Physics.Materials
 {
     /// <summary>
