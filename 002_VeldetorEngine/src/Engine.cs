@@ -424,7 +424,7 @@ namespace Veldetor.Engine
 
         /// <summary>
         /// Wakes the game thread with the quit flag set and waits until it has ended, then closes
-        /// both events.
+        /// both events. A second call does nothing.
         /// </summary>
         public void Shutdown( )
         {
@@ -433,6 +433,7 @@ namespace Veldetor.Engine
                 m_bQuitGameThread = true;
                 m_GameThreadStart.Set( );
                 m_GameThread.Join( );
+                m_GameThread = null;
             }
 
             if (m_GameThreadEnd != null)
@@ -681,6 +682,8 @@ namespace Veldetor.Engine
                         m_TickableMaterials.Remove( mat );
                         m_MaterialResources.Remove( mat.ResourceName.Id );
                         mat.Dispose( );
+                        // The content manager would hand the disposed material back on the next Get.
+                        Content.UnloadAsset( mat.ResourceName.GetNameString( ) );
                     }
                 }
             }
@@ -970,6 +973,7 @@ namespace Veldetor.Engine
 
         public void ShowDebugMenu( Type DebugMenuClass )
         {
+            m_UIManager.OpenScreen( DebugMenuClass );
         }
 
         /// <summary>

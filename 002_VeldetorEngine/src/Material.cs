@@ -77,11 +77,20 @@ namespace Veldetor.Engine
 
                 foreach (System.Reflection.PropertyInfo prop in properties)
                 {
-                    // Only public properties that have both get and set are copied; fields and
-                    // private state keep their constructor values.
+                    // Only public properties that have both get and set are copied; private
+                    // state keeps its constructor values.
                     if (prop.CanWrite && prop.CanRead)
                     {
                         prop.SetValue(clone, prop.GetValue(this, null), null);
+                    }
+                }
+
+                // Public value fields (AlphaBlend, Iluminated, DoubleSided) too; not the shader reference.
+                foreach (System.Reflection.FieldInfo field in cloneType.GetFields())
+                {
+                    if (field.FieldType.IsValueType)
+                    {
+                        field.SetValue(clone, field.GetValue(this));
                     }
                 }
             }

@@ -53,7 +53,8 @@ namespace Veldetor.Engine
 				int transformIndex = 0;
 				foreach (RenderProxy proxy in m_RenderProxies)
 				{
-					m_InstanceTransforms[transformIndex++] = proxy.WorldMatrix;
+					// Scaled as StaticMeshProxy.Render scales a single draw.
+					m_InstanceTransforms[transformIndex++] = Matrix.CreateScale(proxy.Scale) * proxy.WorldMatrix;
 				}
 
 				// The buffer only grows. Five instances after ten reuse the ten-slot buffer and

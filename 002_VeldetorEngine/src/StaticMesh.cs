@@ -171,12 +171,14 @@ namespace Veldetor.Engine
 
 		/// <summary>
 		/// Draws every part instanceCount times; each instance's world matrix is one vertex of
-		/// instanceVertexBuffer (BlendWeight 0-3 rows), read by the "LambertInstanced" technique.
-		/// Overrides and lightmaps are not used.
+		/// instanceVertexBuffer (BlendWeight 0-3 rows), read by the "LambertInstanced" technique
+		/// every static-mesh effect has, under an identity world. The material's technique is put
+		/// back after. Overrides and lightmaps are not used.
 		/// </summary>
 		public void RenderInstanced( DynamicVertexBuffer instanceVertexBuffer, int instanceCount )
 		{
 			GraphicsDevice Device = Engine.Instance.Device;
+			Engine.Instance.WorldMatrix = Matrix.Identity;
 
 			foreach( StaticMeshPart part in m_ModelParts )
 			{
@@ -196,6 +198,7 @@ namespace Veldetor.Engine
 				Device.Indices = part.Indices;
 
 				mat.SetupParameters( false, null );
+				EffectTechnique technique = mat.Shader.Effect.CurrentTechnique;
 				mat.Shader.Technique = "LambertInstanced";
 
 				EffectPassCollection Passes = mat.Shader.Effect.CurrentTechnique.Passes;
@@ -207,6 +210,7 @@ namespace Veldetor.Engine
 
 					mat.EndPass();
 				}
+				mat.Shader.Effect.CurrentTechnique = technique;
 			}
 		}
 

@@ -229,6 +229,8 @@ namespace Veldetor.Engine
                 m_LoadingWatch.Start();
 
                 m_LoadingScreen.Update(fDeltaSeconds);
+                // Whole screen, not the viewport of the last player's view Render drew.
+                Engine.Instance.Device.Viewport = Engine.Instance.DefaultViewport;
                 RenderScreen(m_LoadingScreen);
             }
         }
@@ -237,7 +239,8 @@ namespace Veldetor.Engine
         {
             if (screen != null)
             {
-                m_SpriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+                // Deferred keeps the order the screen draws in (its sprites are all at depth 0).
+                m_SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 screen.Render(m_SpriteBatch);
 
                 // Each registered font writes all its text inside every screen's batch.

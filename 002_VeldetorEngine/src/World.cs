@@ -300,11 +300,13 @@ namespace Veldetor.Engine
             m_RigidBodyActors.Capacity = Math.Max(m_RigidBodyActors.Capacity, m_RigidBodyActors.Count);
             m_RigidBodyActors.Clear();
 
-            // Notify all actors that have moved.
+            // Notify all actors that have moved before any volume check: volumes place their box here.
             foreach (Actor actor in m_ActorDirtyList)
             {
                 actor.UpdateTransform();
-
+            }
+            foreach (Actor actor in m_ActorDirtyList)
+            {
                 // Check if actor has entered or left a world volume.
                 foreach (VolumeComponent volume in m_VolumeList)
                 {

@@ -485,11 +485,19 @@ namespace Veldetor.Engine
 
 
         /// <summary>
-        /// Drops all proxies without disposing them and rebuilds the containers. The octree is
-        /// rebuilt only when the engine enables it; otherwise any existing tree is kept.
+        /// Disposes all proxies (a reload sends no DestroyProxy for them) and rebuilds the
+        /// containers. The octree is rebuilt only when the engine enables it; otherwise any
+        /// existing tree is kept.
         /// </summary>
         internal void Clear()
         {
+            if (m_RenderProxies != null)
+            {
+                m_DestroyedRenderProxies.AddRange(m_RenderProxies.Values);
+                m_DestroyedLightProxies.AddRange(m_LightProxies.Values);
+                AllBuffersSwapped();
+            }
+
             // Create the lists used to store the proxies created in this world proxy.
             m_RenderProxies = new Dictionary<int, RenderProxy>();
             m_LightProxies = new Dictionary<int, LightProxy>();

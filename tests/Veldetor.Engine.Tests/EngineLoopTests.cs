@@ -14,15 +14,18 @@ namespace Veldetor.Engine.Tests
 
         /// <summary>
         /// A lit static mesh in front of the camera is drawn where it stands and nowhere else;
-        /// multi-threaded, the game thread updates while the render side draws, and Shutdown ends it.
+        /// multi-threaded, the game thread updates while the render side draws, and Shutdown ends it
+        /// (a second Shutdown does nothing).
         /// </summary>
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
         public void FrameLoopDrawsLitMeshWhereItStands(bool bMultithread)
         {
+            Engine used = null;
             TestFrame.WithEngine(m_Fixture, bMultithread, (engine, game) =>
             {
+                used = engine;
                 TestFrame.LitView(engine, out World world);
                 TestFrame.Mesh(world, TestContent.StaticMesh("loop" + bMultithread), new Vector3(0, 0, -10));
                 TestFrame.Run(engine, game, 3);
@@ -32,6 +35,7 @@ namespace Veldetor.Engine.Tests
                 Assert.Equal(0, TestFrame.Lum(pixels, 100, 120));
                 Assert.Equal(0, TestFrame.Lum(pixels, 5, 5));
             });
+            if (bMultithread) m_Fixture.Run(() => used.Shutdown());
         }
     }
 }

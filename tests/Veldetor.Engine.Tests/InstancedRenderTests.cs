@@ -42,7 +42,8 @@ namespace Veldetor.Engine.Tests
 
         /// <summary>
         /// One proxy, then three (the instance buffer grows): each instance at its own world
-        /// matrix; a plain draw afterwards is placed by the proxy's matrix alone.
+        /// matrix, the third scaled by 1.5; a plain draw afterwards is placed by the proxy's matrix
+        /// alone. Parts in the unlit and checkpoint effects draw instanced too, and plain after.
         /// </summary>
         [Fact]
         public void InstancesDrawAtTheirWorldMatrices()
@@ -55,6 +56,7 @@ namespace Veldetor.Engine.Tests
                 List<StaticMeshProxy> proxies = new[] { -3f, 0f, 3f }.Select(x => new StaticMeshProxy(m_Fixture.Engine.GetRenderProxyId(), worldProxy, mesh) { WorldMatrix = Matrix.CreateTranslation(x, 0, -10) }).ToList();
                 Vector3[] faces = { new Vector3(-3, 0, -9), new Vector3(0, 0, -9), new Vector3(3, 0, -9) };
                 Color green = new Color(0, 191, 0);
+                proxies[2].Scale = 1.5f;
 
                 RenderInstanceManager instances = new RenderInstanceManager();
                 instances.AddRenderProxy(proxies[1]);
@@ -67,11 +69,25 @@ namespace Veldetor.Engine.Tests
                 pixels = Draw(instances.RenderInstances);
                 foreach (Vector3 face in faces) TestScene.Near(green, TestScene.At(pixels, face));
                 Assert.Equal(Color.Black, TestScene.At(pixels, new Vector3(-1.5f, 0, -9)));
+                TestScene.Near(green, TestScene.At(pixels, new Vector3(3, 1.3f, -9)));
 
                 pixels = Draw(proxies[2].Render);
                 TestScene.Near(green, TestScene.At(pixels, faces[2]));
                 Assert.Equal(Color.Black, TestScene.At(pixels, faces[1]));
                 proxies.ForEach(p => p.Dispose());
+
+                string unlit = TestContent.Object("l10_unlit", new MaterialUnlit { Color = Vector3.UnitX });
+                string checkpoint = TestContent.Object("l10_checkpoint", new CheckpointIndicatorMaterial());
+                StaticMeshProxy mixed = new StaticMeshProxy(m_Fixture.Engine.GetRenderProxyId(), worldProxy, new Name(TestContent.StaticMeshParts("l10_mixed", (new Vector3(-3, 0, 0), 1f, unlit), (new Vector3(3, 0, 0), 1f, checkpoint)))) { WorldMatrix = Matrix.CreateTranslation(0, 0, -10) };
+                instances = new RenderInstanceManager();
+                instances.AddRenderProxy(mixed);
+                foreach (System.Action render in new System.Action[] { instances.RenderInstances, mixed.Render })
+                {
+                    pixels = Draw(render);
+                    TestScene.Near(new Color(191, 0, 0), TestScene.At(pixels, faces[0]));
+                    TestScene.Near(new Color(255, 51, 38), TestScene.At(pixels, faces[2]));
+                }
+                mixed.Dispose();
             });
         }
     }

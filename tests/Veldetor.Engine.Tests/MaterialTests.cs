@@ -38,8 +38,8 @@ namespace Veldetor.Engine.Tests
         }
 
         /// <summary>
-        /// An instance copies its parent's colour and texture (one more texture reference) and
-        /// then changes on its own; releasing it hands the texture reference back.
+        /// An instance copies its parent's colour, texture (one more texture reference) and alpha
+        /// blending and then changes on its own; releasing it hands the texture reference back.
         /// </summary>
         [Fact]
         public void MaterialInstanceIsAnIndependentCopy()
@@ -48,7 +48,7 @@ namespace Veldetor.Engine.Tests
             {
                 Engine engine = m_Fixture.Engine;
                 string texture = TestScene.Texture(m_Fixture, "l11_white", Color.White);
-                string parentName = TestScene.Lambert("l11_parent", Vector3.UnitX, false, texture);
+                string parentName = TestScene.Lambert("l11_parent", Vector3.UnitX, true, texture);
                 string mesh = TestContent.StaticMesh("l11_clonebox", 1f, parentName);
                 TestFrame.Mesh(world, mesh, new Vector3(-2, 0, -10));
                 StaticMeshActor other = TestFrame.Mesh(world, mesh, new Vector3(2, 0, -10));
@@ -58,6 +58,7 @@ namespace Veldetor.Engine.Tests
 
                 MaterialLambert instance = (MaterialLambert)engine.GetMaterialInstance(engine.GetMaterial(new Name(parentName)));
                 Assert.Equal(iTextureRefs + 1, textureResource.RefCount);
+                Assert.True(instance.AlphaBlend);
                 instance.DiffuseColor = Vector3.UnitY;
                 other.StaticMeshComponent.SetMaterialOverride(0, instance);
                 Color[] pixels = TestScene.Frame(m_Fixture);

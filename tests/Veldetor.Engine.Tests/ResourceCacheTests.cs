@@ -49,7 +49,8 @@ namespace Veldetor.Engine.Tests
 
         /// <summary>
         /// Materials are shared per name and their parts' material is taken from the cache;
-        /// instances are separate clones; a missing texture gives null; the engine defaults load.
+        /// instances are separate clones; a material freed at its last release is loaded anew; a
+        /// missing texture gives null; the engine defaults load.
         /// </summary>
         [Fact]
         public void MaterialsTexturesAndDefaults()
@@ -70,6 +71,9 @@ namespace Veldetor.Engine.Tests
                 engine.ReleaseMaterial(material);
                 engine.ReleaseStaticMesh(mesh);
                 Assert.Equal(0, material.RefCount);
+                Material again = engine.GetMaterial(new Name(matName));
+                Assert.Equal(1, again.RefCount);
+                engine.ReleaseMaterial(again);
 
                 // A skeletal mesh freed and loaded again still resolves its part's material.
                 string glass = TestScene.Lambert("cacheglass", Vector3.One, true);

@@ -22,6 +22,8 @@ namespace Veldetor.Engine.Tests
             public bool MappingDown(int mapping, GamePadState pad) { return m_InputMapping[mapping].ThumbSticks[0].IsDown(ref pad); }
         }
 
+        public class DebugMenu : Screen { public static DebugMenu Shown; public DebugMenu() { Shown = this; } }
+
         [Fact]
         public void ScreensOpenOnUpdateOnlyTheTopOneHasFocusAndClosedOnesAreDestroyed()
         {
@@ -60,9 +62,13 @@ namespace Veldetor.Engine.Tests
                 player.PlayerView.World = world;
                 TestFrame.Run(m_Fixture);
                 Assert.Equal(1, waiting.Opens);
+                m_Fixture.Engine.ShowDebugMenu(typeof(DebugMenu));
+                TestFrame.Run(m_Fixture);
+                Assert.True(DebugMenu.Shown.HasFocus);
 
                 a.Close();
                 waiting.Close();
+                DebugMenu.Shown.Close();
                 TestFrame.Run(m_Fixture);
                 Assert.Equal(1, a.Destroys);
                 TestFrame.RemovePlayers(m_Fixture.Engine, m_Fixture.Game, player);
@@ -82,6 +88,9 @@ namespace Veldetor.Engine.Tests
                 UIBaseScreen sr = ui.OpenScreen(right, typeof(Screen));
                 sl.AddUIObject(new UIColorQuad { Width = 20, Height = 20, Color = Color.Red }, new Vector2(10, 10), true);
                 sr.AddUIObject(new UIColorQuad { Width = 20, Height = 20, Color = Color.Lime }, new Vector2(10, 10), true);
+                // Widgets draw in the order added: a panel, then twenty dots over it.
+                sl.AddUIObject(new UIColorQuad { Width = 100, Height = 10, Color = Color.Blue }, new Vector2(0, 50), true);
+                for (int i = 0; i < 20; i++) sl.AddUIObject(new UIColorQuad { Width = 2, Height = 2, Color = Color.White }, new Vector2(5 * i, 54), true);
                 UIColorQuad spinner = new UIColorQuad { Width = 10, Height = 10, Color = Color.Blue, Position = new Vector2(300, 220), Visible = true };
                 ui.SetAsyncProcessObject(spinner);
                 ui.SetInAsyncProcess(true);
@@ -90,6 +99,7 @@ namespace Veldetor.Engine.Tests
                 Assert.Equal(Color.Lime, px[15 * 320 + 175]);
                 Assert.Equal(Color.Black, px[15 * 320 + 35]);
                 Assert.Equal(Color.Blue, px[225 * 320 + 305]);
+                for (int i = 0; i < 20; i++) Assert.Equal(Color.White, px[54 * 320 + 5 * i]);
 
                 ui.SetInAsyncProcess(false);
                 sr.Hide();

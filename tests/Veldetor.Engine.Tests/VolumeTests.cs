@@ -31,8 +31,9 @@ namespace Veldetor.Engine.Tests
                 trigger.SetRotation(Quaternion.CreateFromAxisAngle(Vector3.Up, MathHelper.PiOver4));
                 Actor walker = new Actor();
                 walker.SetLocation(new Vector3(0, 0, 0));
-                world.AddActor(trigger);
+                // The walker at the origin comes first: the trigger's box must be placed before it is checked.
                 world.AddActor(walker);
+                world.AddActor(trigger);
                 TestFrame.Run(m_Fixture);
                 Assert.Empty(trigger.Events);
 

@@ -82,8 +82,9 @@ namespace Veldetor.Engine.Tests
         }
 
         /// <summary>
-        /// Multi-threaded, a load shows the loading screen (drawn over the world) while it runs
-        /// and for five frames after, and destroys the screens opened for that world.
+        /// Multi-threaded, a load shows the loading screen (drawn over the whole screen, not in the
+        /// player's left-half view) while it runs and for five frames after, and destroys the
+        /// screens opened for that world.
         /// </summary>
         [Fact]
         public void WorldLoadShowsTheLoadingScreenForFiveFramesAndDestroysThatWorldsScreens()
@@ -92,14 +93,15 @@ namespace Veldetor.Engine.Tests
             TestFrame.WithEngine(m_Fixture, true, (engine, game) =>
             {
                 World world = engine.CreateWorld();
-                LocalPlayer player = TestFrame.AddPlayer(engine, PlayerIndex.One, world);
+                LocalPlayer player = TestFrame.AddPlayer(engine, PlayerIndex.One, world, new Rectangle(0, 0, 160, 240));
                 LoadingScreen loading = (LoadingScreen)engine.UIManager.SetLoadingScreen(typeof(LoadingScreen));
                 UIScreenTests.Screen menu = (UIScreenTests.Screen)engine.UIManager.OpenScreen(player, typeof(UIScreenTests.Screen));
                 Assert.Equal(Color.Black, TestFrame.Centre(engine, game));
                 Assert.Equal(1, menu.Opens);
 
                 World loaded = null;
-                Assert.True(world.RequestLoad(map, null, w => loaded = w));
+                // The game's HUD, opened once loaded, keeps the player's view in the UI.
+                Assert.True(world.RequestLoad(map, null, w => { loaded = w; engine.UIManager.OpenScreen(player, typeof(UIScreenTests.Screen)); }));
                 Assert.False(world.RequestLoad(map, null, null));
                 Assert.Equal(Color.Lime, TestFrame.Centre(engine, game));
                 Assert.Same(world, loaded);
@@ -113,7 +115,7 @@ namespace Veldetor.Engine.Tests
             });
         }
 
-        /// <summary>Loading another map into a world replaces its actors and what is drawn.</summary>
+        /// <summary>Loading another map into a world replaces its actors and what is drawn, and frees the old proxies.</summary>
         [Fact]
         public void LoadingAgainReplacesTheWorld()
         {
@@ -134,6 +136,9 @@ namespace Veldetor.Engine.Tests
                 Color[] pixels = TestFrame.Pixels(game);
                 Assert.Equal(0, TestFrame.Lum(pixels, 160, 120));
                 Assert.True(TestFrame.Lum(pixels, 80, 120) > 600);
+                StaticMesh held = engine.GetStaticMesh(new Name(mesh));
+                Assert.Equal(3, held.RefCount); // B's collision and proxy, and this Get: A's proxy gave its own back
+                engine.ReleaseStaticMesh(held);
             });
         }
     }
