@@ -41,6 +41,7 @@ namespace Veldetor.Engine
                 {
                     m_Animations.Remove( oldName );
                     m_Animations.Add( newName, animClip );
+                    return true;
                 }
             }
 

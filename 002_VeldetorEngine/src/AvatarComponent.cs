@@ -272,9 +272,10 @@ namespace Veldetor.Engine
             if ( IsRagdollActive )
             {
                 m_AvatarRagdoll.MergeAnimation(m_AvatarAnimation);
-                // The facial expression still comes from the animation, while the bones come from
-                // the ragdoll.
-                Owner.World.SetAvatarPose(m_RenderProxyId, m_AvatarAnimation.Expression, m_AvatarRagdoll.BoneTransforms);
+                // The facial expression still comes from the animation (a neutral one without),
+                // while the bones come from the ragdoll.
+                AvatarExpression expression = (m_AvatarAnimation != null) ? m_AvatarAnimation.Expression : new AvatarExpression();
+                Owner.World.SetAvatarPose(m_RenderProxyId, expression, m_AvatarRagdoll.BoneTransforms);
             }
         }
 

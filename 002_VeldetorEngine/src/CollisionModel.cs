@@ -72,7 +72,7 @@ namespace Veldetor.Engine
         {
             Clear ();
 
-            XmlReader xmlReader = XmlReader.Create( filename );
+            using XmlReader xmlReader = XmlReader.Create( filename );
             while ( xmlReader.Read () )
             {
                 if ( xmlReader.IsStartElement () && string.Compare(xmlReader.Name, "VeldetorCollisionModel", StringComparison.OrdinalIgnoreCase ) != 0 )

@@ -33,8 +33,7 @@ namespace Veldetor.Engine
         public float SpecularIntensity { get { return m_fSpecularIntensity; } set { m_fSpecularIntensity = value; if(m_LambertShader != null) m_LambertShader.SpecularData = new Vector2(m_fSpecularPower, m_fSpecularIntensity); } }
 
         /// <summary>
-        /// Init must run before SetupParameters or SetDiffuseMap, which dereference the shader
-        /// unconditionally.
+        /// Init must run before SetupParameters, which dereferences the shader unconditionally.
         /// </summary>
         public override void Init()
         {
@@ -92,10 +91,12 @@ namespace Veldetor.Engine
 
         protected void SetDiffuseMap(Name textureName)
         {
-            // Comparing against the current name avoids releasing and reacquiring the same
-            // texture. With no texture, the engine's default diffuse texture is bound so the
-            // shader always samples something.
-            if (DiffuseTexture != textureName)
+            // The name is kept for serialization; before Init only the name is stored. Comparing
+            // against the current name avoids releasing and reacquiring the same texture. With no
+            // texture, the engine's default diffuse texture is bound so the shader always samples
+            // something.
+            m_DiffuseMapName = textureName;
+            if (m_LambertShader != null && DiffuseTexture != textureName)
             {
                 if(m_DiffuseTexture != null)
                 {

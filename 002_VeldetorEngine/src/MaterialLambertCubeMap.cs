@@ -55,8 +55,10 @@ namespace Veldetor.Engine
 
         protected void SetCubeMap( Name textureName )
         {
-            // Does nothing when the same texture is already set.
-            if (CubeTexture != textureName)
+            // The name is kept for serialization; before Init only the name is stored. Does
+            // nothing when the same texture is already set.
+            m_CubeMapName = textureName;
+            if (m_LambertShader != null && CubeTexture != textureName)
             {
                 // release old texture
                 if (m_CubeTexture != null)

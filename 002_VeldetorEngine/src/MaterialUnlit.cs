@@ -102,9 +102,11 @@ namespace Veldetor.Engine
 
         protected void SetTextureMap(Name textureName)
         {
-            // Setting the current name again does nothing, so the texture is not released and
-            // fetched again.
-            if (Texture != textureName)
+            // The name is kept for serialization. Before Init there is no shader, so only the name
+            // is stored and Init fetches the texture. Setting the current name again does nothing,
+            // so the texture is not released and fetched again.
+            m_TextureMapName = textureName;
+            if (m_Shader != null && Texture != textureName)
             {
                 if (m_Texture != null)
                 {

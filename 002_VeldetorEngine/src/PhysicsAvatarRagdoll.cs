@@ -84,8 +84,9 @@ namespace Veldetor.Engine
             m_fScale = fScale;
             m_WorldMatrix = Pose.FromMatrix(worldMatrix);
 
-            // Needs a non-null animation.
-            m_RagdollAnimation.SetBoneTransforms(m_WorldMatrix, animation.BoneTransforms);
+            // Without an animation the bones keep the pose they have.
+            if (animation != null)
+                m_RagdollAnimation.SetBoneTransforms(m_WorldMatrix, animation.BoneTransforms);
         }
 
 

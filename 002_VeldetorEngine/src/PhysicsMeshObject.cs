@@ -94,11 +94,12 @@ namespace Veldetor.Engine
                 meshPart.VertexBuffer.GetData(0, meshVertices, 0, meshPart.VertexCount, meshPart.VertexBuffer.VertexDeclaration.VertexStride);
                 vertices.AddRange(meshVertices);
 
-                // Only 16-bit indices can be read into the short array below.
+                // Only 16-bit indices can be read into the ushort array below.
                 if (meshPart.Indices.IndexElementSize != IndexElementSize.SixteenBits)
                     throw new Exception(string.Format("Model uses 32-bit indices, which are not supported."));
 
-                short[] meshIndices = new short[meshPart.TriangleCount * 3];
+                // Read unsigned, so vertex indices above 32767 stay positive.
+                ushort[] meshIndices = new ushort[meshPart.TriangleCount * 3];
                 meshPart.Indices.GetData(0, meshIndices, 0, meshPart.TriangleCount * 3);
 
                 TriangleMesh triangleMesh = new TriangleMesh();
@@ -108,7 +109,7 @@ namespace Veldetor.Engine
 
                 // Indices stay local to each part, since each part builds its own mesh. The
                 // combined vertices list is never read.
-                foreach (short index in meshIndices)
+                foreach (ushort index in meshIndices)
                     triangleMesh.Indices.Add(index);
 
                 // Winding is flipped to match the physics library's face orientation.

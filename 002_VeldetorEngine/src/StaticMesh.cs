@@ -62,10 +62,9 @@ namespace Veldetor.Engine
 			// read in this exact order.
 			int DataSize = input.ReadInt32();
 
-			// Clearing first lets ReadData reload an existing mesh without leaving parts or
-			// collision data from the earlier load.
-			m_ModelParts.Clear();
-			m_CollisionModel.Clear();
+			// Disposing first lets ReadData reload an existing mesh without leaving parts,
+			// buffers, materials or collision data from the earlier load.
+			Dispose( true );
 
 			// mesh bounds.
 			input.ReadVector3();

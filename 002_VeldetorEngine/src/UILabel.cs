@@ -88,9 +88,10 @@ namespace Veldetor.Engine
 
         protected virtual void TextUpdated()
         {
-            // Without its own Font, the size is zero, so a centered label drawn with the default
-            // font is not offset.
-            m_TextSize = m_Font != null ? m_Font.MeasureString( m_Text ) : Vector2.Zero;
+            // Measured with the font Render draws with, the engine font when none is set. No text
+            // measures zero.
+            SpriteFont font = ( m_Font != null ) ? m_Font : Engine.Instance.DefaultFont;
+            m_TextSize = m_Text != null ? font.MeasureString( m_Text ) : Vector2.Zero;
         }
     }
 }

@@ -236,8 +236,8 @@ namespace Veldetor.Engine
         }
 
         /// <summary>
-        /// Name, Matrix, Vector3 and Quaternion use the engine's own formats. Every other type goes
-        /// to Convert.ChangeType with the invariant culture.
+        /// Name, Matrix, Vector3, Quaternion and Color use the engine's own formats. Every other type
+        /// goes to Convert.ChangeType with the invariant culture.
         /// </summary>
         public static object ConvertType ( string obj , Type destinationType )
         {
@@ -257,6 +257,10 @@ namespace Veldetor.Engine
             else if ( destinationType == typeof( Quaternion ) )
             {
                 value = Utils.ParseQuaternion ( obj );
+            }
+            else if ( destinationType == typeof( Color ) )
+            {
+                value = Utils.ParseColor ( obj );
             }
             else
             {

@@ -18,11 +18,13 @@ namespace Veldetor.Engine.Tests
 
         /// <summary>
         /// Each kind on a box without its own texture (the default diffuse texture, 0.75 grey):
-        /// unlit colour even without lights; cube-map Lambert lit in its diffuse colour (no cube
-        /// map: no reflection); the checkpoint indicator's fixed tint on white placeholder maps.
+        /// unlit colour even without lights (full with a white texture named before Init); cube-map
+        /// Lambert lit in its diffuse colour (no cube map: no reflection); the checkpoint indicator's
+        /// fixed tint on white placeholder maps.
         /// </summary>
         [Theory]
         [InlineData("unlit", false, 191, 0, 0)]
+        [InlineData("unlittextured", false, 255, 0, 0)]
         [InlineData("cubemap", true, 0, 191, 0)]
         [InlineData("checkpoint", false, 255, 51, 38)]
         public void MaterialKindsDraw(string kind, bool bLit, int r, int g, int b)
@@ -30,6 +32,7 @@ namespace Veldetor.Engine.Tests
             TestScene.Show(m_Fixture, bLit, world =>
             {
                 Material material = kind == "unlit" ? new MaterialUnlit { Color = Vector3.UnitX }
+                    : kind == "unlittextured" ? new MaterialUnlit { Color = Vector3.UnitX, Texture = new Name(TestScene.Texture(m_Fixture, "l11_white", Color.White)) }
                     : kind == "cubemap" ? new MaterialLambertCubeMap { DiffuseColor = Vector3.UnitY, SpecularIntensity = 0 }
                     : new CheckpointIndicatorMaterial();
                 TestFrame.Mesh(world, TestContent.StaticMesh("l11_" + kind, 1f, TestContent.Object("l11_" + kind + "_mat", material)), new Vector3(0, 0, -10));

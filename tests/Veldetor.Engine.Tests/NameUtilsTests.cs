@@ -7,7 +7,7 @@ namespace Veldetor.Engine.Tests
     public class NameUtilsTests
     {
         private class Inner { public float Value { get; set; } public Vector3 Where { get; set; } }
-        private class Outer { public Inner Child { get; set; } = new Inner(); public Name Tag { get; set; } public Quaternion Turn { get; set; } }
+        private class Outer { public Inner Child { get; set; } = new Inner(); public Name Tag { get; set; } public Quaternion Turn { get; set; } public Color Tint { get; set; } }
 
         [Fact]
         public void NamesInternCaseAndSlashInsensitively()
@@ -46,12 +46,14 @@ namespace Veldetor.Engine.Tests
             Utils.ProcessObjectProperty(o, "Child.Where", "(1,2,3)");
             Utils.ProcessObjectProperty(o, "Tag", "Some\\Tag_T9");
             Utils.ProcessObjectProperty(o, "Turn", "{X:0 Y:0 Z:0 W:1}");
+            Utils.ProcessObjectProperty(o, "Tint", "( 10 20 30)");
             Utils.ProcessObjectProperty(o, "Missing", "1");
             Utils.ProcessObjectProperty(o, "Missing.Value", "1");
             Assert.Equal(2.5f, o.Child.Value);
             Assert.Equal(new Vector3(1, 2, 3), o.Child.Where);
             Assert.Equal(new Name("some/tag_t9").Id, o.Tag.Id);
             Assert.Equal(Quaternion.Identity, o.Turn);
+            Assert.Equal(new Color(10, 20, 30), o.Tint);
             Assert.Equal(typeof(Vector3), Utils.GetTypeFromString("Microsoft.Xna.Framework.Vector3, MonoGame.Framework"));
             Assert.Equal(typeof(float), Utils.GetTypeFromString("System.Single"));
             Assert.Null(Utils.GetTypeFromString("No.Such.Type"));

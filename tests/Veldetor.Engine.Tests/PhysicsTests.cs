@@ -1,7 +1,9 @@
 using System.Linq;
 using DigitalRune.Geometry.Meshes;
+using DigitalRune.Geometry.Shapes;
 using DigitalRune.Physics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Veldetor.Engine.Tests
@@ -110,6 +112,30 @@ namespace Veldetor.Engine.Tests
                 Assert.Equal(fMinY, bounds.Min.Y, 3);
                 Assert.Equal(fMaxY, bounds.Max.Y, 3);
                 Assert.Equal(-10f, (bounds.Min.Z + bounds.Max.Z) / 2, 3);
+            });
+        }
+
+        /// <summary>A static mesh part of more than 32768 vertices: the body's triangle is the one its indices name.</summary>
+        [Fact]
+        public void TriangleMeshBodyReadsVertexIndicesAbove32767()
+        {
+            TestScene.Show(m_Fixture, false, world =>
+            {
+                GraphicsDevice device = m_Fixture.Game.GraphicsDevice;
+                Vector3[] vertices = new Vector3[32772];
+                vertices[32769] = new Vector3(0, 5, 0); vertices[32770] = new Vector3(1, 5, 0); vertices[32771] = new Vector3(0, 5, 1);
+                StaticMesh mesh = new StaticMesh();
+                StaticMeshPart part = new StaticMeshPart(mesh) { TriangleCount = 1, VertexCount = vertices.Length };
+                part.VertexBuffer = new VertexBuffer(device, VertexPosition.VertexDeclaration, vertices.Length, BufferUsage.None);
+                part.VertexBuffer.SetData(vertices);
+                part.Indices = new IndexBuffer(device, IndexElementSize.SixteenBits, 3, BufferUsage.None);
+                part.Indices.SetData(new ushort[] { 32769, 32770, 32771 });
+                mesh.ModelParts.Add(part);
+                world.PhysicWorld.CreateKinameticMeshObject(mesh, false, null);
+
+                Triangle triangle = world.PhysicWorld.Simulation.RigidBodies.Single().Shape.GetMesh(0.01f, 3).GetTriangle(0);
+                Assert.Equal(new[] { 5f, 5f, 5f }, new[] { triangle.Vertex0.Y, triangle.Vertex1.Y, triangle.Vertex2.Y });
+                mesh.Dispose();
             });
         }
 

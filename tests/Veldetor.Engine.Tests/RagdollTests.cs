@@ -40,6 +40,15 @@ namespace Veldetor.Engine.Tests
                 Assert.False(avatar.AvatarComponent.IsRagdollActive);
                 Assert.False(proxy.RagdollActive);
 
+                // One with no animation goes limp as it stands.
+                AvatarActor still = new AvatarActor();
+                world.AddActor(still);
+                TestFrame.Run(m_Fixture);
+                still.InitRagdoll(Vector3.Zero);
+                TestFrame.Run(m_Fixture);
+                Assert.True(still.AvatarComponent.IsRagdollActive);
+                still.Destroy();
+
                 avatar.InitRagdoll(Vector3.Zero);
                 avatar.Destroy();
                 TestFrame.Run(m_Fixture);

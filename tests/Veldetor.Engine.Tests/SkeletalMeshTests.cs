@@ -86,6 +86,11 @@ namespace Veldetor.Engine.Tests
                 Color[] pixels = TestScene.Frame(m_Fixture);
                 Assert.True(DrawnAt(pixels, 0));
                 Assert.False(DrawnAt(pixels, -2));
+
+                AnimationSet renamed = new AnimationSet(new Dictionary<string, AnimationClip> { { "Left", Clip(0, -2) }, { "Swing", Clip(0, 2) } });
+                Assert.True(renamed.RenameAnimation("left", "Wave"));
+                Assert.False(renamed.RenameAnimation("Wave", "swing"));
+                Assert.NotNull(renamed.GetAnimation("wave"));
             });
         }
     

@@ -48,8 +48,7 @@ namespace Veldetor.Engine.Tests
         /// <summary>A MaterialLambert without specular, so pixels show the diffuse light only.</summary>
         public static string Lambert(string name, Vector3 color, bool bAlphaBlend = false, string texture = "")
         {
-            MaterialLambert material = new MaterialLambert { DiffuseColor = color, SpecularIntensity = 0, AlphaBlend = bAlphaBlend };
-            typeof(MaterialLambert).GetProperty("DiffuseTextureSerializationHelper", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(material, texture);
+            MaterialLambert material = new MaterialLambert { DiffuseColor = color, SpecularIntensity = 0, AlphaBlend = bAlphaBlend, DiffuseTexture = new Name(texture) };
             return TestContent.Object(name, material);
         }
 

@@ -52,6 +52,14 @@ namespace Veldetor.Engine.Tests
                 Assert.True(list.ClickFocusedElement());
                 Assert.Equal(1, clicked);
 
+                // A label given its font before its text, centred on (200, 120).
+                UILabel label = new UILabel { Font = e.DefaultFont, Centered = true };
+                label.Text = "Centred";
+                screen.AddUIObject(label, new Vector2(200, 120), true);
+                TestFrame.Run(m_Fixture);
+                Color[] pixels = TestFrame.Pixels(m_Fixture.Game);
+                Assert.True(TestFrame.Any(pixels, new Rectangle(170, 110, 30, 20), c => c != Color.Black));
+
                 screen.Close();
                 TestFrame.RemovePlayers(e, m_Fixture.Game, player);
             });
@@ -91,6 +99,15 @@ namespace Veldetor.Engine.Tests
             Assert.Same(b[1], list.Focused);
             Assert.Equal(new[] { 1 }, FocusedOnes(b));
             Assert.Equal(new[] { 0f, 23f }, new[] { b[1].Position.Y, b[2].Position.Y });
+
+            list.FocusedIndex = -1;
+            Assert.Null(list.Focused);
+            Assert.Empty(FocusedOnes(b));
+
+            UIButtonList fresh = List(2, out UIButton[] c);
+            fresh.RemoveButtonAt(0);
+            fresh.Update(0f);
+            Assert.Same(c[1], fresh.Focused);
 
             list.FocusEnabled = false;
             list.Update(0f);

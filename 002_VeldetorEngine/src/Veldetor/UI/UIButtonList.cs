@@ -29,7 +29,8 @@ namespace Veldetor.UI
             get { return m_iFocusedButton; }
             set 
             { 
-                // Not range-checked; an index outside the list throws in UpdateFocus.
+                // -1 clears the focus. Not range-checked otherwise; an index outside the list throws
+                // in UpdateFocus.
                 m_iNewFocusedButton = value;
                 UpdateFocus();
             }
@@ -105,7 +106,9 @@ namespace Veldetor.UI
                 else
                 {
                     // Refocus with a new button now; a removal before the focused one shifts it down.
-                    m_iNewFocusedButton = Math.Min(index < m_iFocusedButton ? m_iFocusedButton - 1 : m_iFocusedButton, m_Buttons.Count - 1);
+                    // With no focus applied yet, the pending request is kept the same way.
+                    int iFocused = (m_iFocusedButton != -1) ? m_iFocusedButton : m_iNewFocusedButton;
+                    m_iNewFocusedButton = Math.Min(index < iFocused ? iFocused - 1 : iFocused, m_Buttons.Count - 1);
                     m_iFocusedButton = -1;
                 }
             }
@@ -200,7 +203,10 @@ namespace Veldetor.UI
                     }
 
                     m_iFocusedButton = m_iNewFocusedButton;
-                    m_Buttons[m_iFocusedButton].SetFocus(true);
+                    if (m_iFocusedButton != -1)
+                    {
+                        m_Buttons[m_iFocusedButton].SetFocus(true);
+                    }
                 }
             }
             else if (m_iFocusedButton != -1)
