@@ -13,7 +13,7 @@ namespace Veldetor.Engine
 
         public override void Init()
         {
-            m_Shader = Engine.Instance.DefaultLambertShader.Clone() as DefaultLambertShader;
+            m_Shader = Engine.Instance.DefaultLambertShader.Clone();
             m_MyShader = m_Shader as DefaultLambertShader;
             m_MyShader.Technique = "Lambert";
             m_MyShader.DiffuseMap = Engine.Instance.DefaultDiffuseTexture;

@@ -37,7 +37,7 @@ namespace Veldetor.Engine
         /// </summary>
         public override void Init()
         {
-            m_Shader = Engine.Instance.DefaultLambertShader.Clone() as DefaultLambertShader;
+            m_Shader = Engine.Instance.DefaultLambertShader.Clone();
             m_LambertShader = m_Shader as DefaultLambertShader;
             m_LambertShader.Technique = "Lambert";
             // SetDiffuseMap skips a name equal to the current one, so an empty name would leave

@@ -64,9 +64,7 @@ namespace Veldetor.Engine
             } 
             set 
             {
-                // The casts force a reference comparison, bypassing any == overload on
-                // UITextureFont.
-                if ((object)m_Font != (object)value)
+                if (m_Font != value)
                 {
                     m_Font = value;
                     TextUpdated ();
