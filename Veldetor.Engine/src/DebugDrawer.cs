@@ -331,9 +331,8 @@ namespace Veldetor.Engine
                 }
 
                 m_SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
-                foreach (Text3D textIn in m_Texts3D)
+                foreach (Text3D text in m_Texts3D)
                 {
-                    Text3D text = textIn;
                     // World identity is passed because Location is already in world space.
                     Vector3 screenSpace = viewport.Project(text.Location, projectionMatrix, viewMatrix, Matrix.Identity);
                     // Points with projected depth above 1 lie past the far plane or behind the

@@ -96,9 +96,7 @@ namespace Veldetor.Engine
 
         public PhysicsAvatarRagdoll CreateAvatarRagdoll( AvatarDescription description, ActorComponent theOwner )
         {
-            PhysicsAvatarRagdoll ragdoll = new PhysicsAvatarRagdoll( m_Simulation, description, theOwner );
-
-            return ragdoll;
+            return new PhysicsAvatarRagdoll( m_Simulation, description, theOwner );
         }
 
         /// <summary>

@@ -159,8 +159,6 @@ namespace Veldetor.Engine
             if (m_fFOVAmplitude != 0.0f)
             {
                 m_FOVSinOffset += fDeltaSeconds * m_fFOVFrequency * ShakeAlpha;
-                float fFOVAdjust = (float)System.Math.Sin(m_FOVSinOffset);
-
                 CamFOV = CamFOV + ShakeAlpha * m_fFOVAmplitude * (float)System.Math.Sin(m_FOVSinOffset);
             }
 
@@ -288,8 +286,6 @@ namespace Veldetor.Engine
             if (m_fFOVAmplitude != 0.0f)
             {
                 m_FOVSinOffset += fDeltaSeconds * m_fFOVFrequency * ShakeAlpha;
-                float fFOVAdjust = (float)System.Math.Sin(m_FOVSinOffset);
-
                 CamFOV = CamFOV + ShakeAlpha * m_fFOVAmplitude * (float)System.Math.Sin(m_FOVSinOffset);
             }
 

@@ -201,7 +201,6 @@ namespace Veldetor.Engine
             if (m_Model != null)
             {
                 // Go through each submesh and initialize its material.
-                Material mat;
                 foreach (var mesh in m_Model.Meshes)
                 {
                     foreach (var meshPart in mesh.MeshParts)
@@ -212,9 +211,7 @@ namespace Veldetor.Engine
                         {
                             string materialName = (string)meshPart.Tag;
 
-                            mat = Engine.Instance.GetMaterial(new Name(materialName));
-
-                            meshPart.Tag = mat;
+                            meshPart.Tag = Engine.Instance.GetMaterial(new Name(materialName));
                         }
                     }
                 }

@@ -60,7 +60,7 @@ namespace Veldetor.Engine
 		{
 			// The size prefix is read only to advance the stream; every field after it must be
 			// read in this exact order.
-			int DataSize = input.ReadInt32();
+			input.ReadInt32();
 
 			// Disposing first lets ReadData reload an existing mesh without leaving parts,
 			// buffers, materials or collision data from the earlier load.

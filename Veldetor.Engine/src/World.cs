@@ -679,12 +679,7 @@ namespace Veldetor.Engine
 
             m_PhysicWorld.MakeCurrent();
                                                                                     
-            SceneContent content = null;
-
-            if (content == null)
-            {
-                content = Engine.Instance.Content.Load<SceneContent>(WorldPath);
-            }
+            SceneContent content = Engine.Instance.Content.Load<SceneContent>(WorldPath);
 
             if (content != null)
             {
