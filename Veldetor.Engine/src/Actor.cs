@@ -349,8 +349,8 @@ namespace Veldetor.Engine
 			
 			if (prop != null)
 			{
-				object optionValue = Utils.ConvertType(propertyValue, prop.PropertyType);
-				prop.SetValue(this, optionValue, null);
+				object value = Utils.ConvertType(propertyValue, prop.PropertyType);
+				prop.SetValue(this, value, null);
 			}
 		}
 		

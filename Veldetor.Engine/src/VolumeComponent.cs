@@ -24,13 +24,13 @@ namespace Veldetor.Engine
             if ( Owner != null )
             {
                 int nIndex = m_TouchingActors.IndexOf ( actor );
-                bool metric = CheckLocationInsideVolume ( actor.Location );
-                if ( metric && nIndex == -1 )
+                bool bInside = CheckLocationInsideVolume ( actor.Location );
+                if ( bInside && nIndex == -1 )
                 {
                     Owner.Touch ( actor );
                     m_TouchingActors.Add ( actor );
                 }
-                else if ( !metric && nIndex != -1 )
+                else if ( !bInside && nIndex != -1 )
                 {
                     Owner.Untouch ( actor );
                     m_TouchingActors.Remove ( actor );
