@@ -35,7 +35,7 @@ namespace Veldetor.Engine
             // reset to the origin with no rotation.
             m_bRigidBodyPhysics = false;
             m_AvatarComponent.DisableRagdoll();
-            SetLocation(new Vector3(0, 0, 0));
+            SetLocation(Vector3.Zero);
             SetRotation(Quaternion.Identity);
         }
 

@@ -91,7 +91,7 @@ namespace Veldetor.Engine
 			// Yaw is taken about world up and pitch about the old local right axis, both applied
 			// before the current rotation.
 			newRotation = Quaternion.CreateFromAxisAngle(
-				new Vector3(0,1,0), 
+				Vector3.Up, 
 				m_PlayerInput.AxisLookRight * m_fCameraRotSpeed * fDeltaTime)
 							* newRotation;
 			

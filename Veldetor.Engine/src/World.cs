@@ -452,7 +452,7 @@ namespace Veldetor.Engine
 
             if (avatarData.BoneTransforms == null)
             {
-                avatarData.BoneTransforms = new Matrix[71];
+                avatarData.BoneTransforms = new Matrix[Microsoft.Xna.Framework.GamerServices.AvatarRenderer.BoneCount];
             }
 
             BoneTransforms.CopyTo(avatarData.BoneTransforms, 0);

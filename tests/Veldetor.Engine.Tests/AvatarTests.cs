@@ -102,7 +102,7 @@ namespace Veldetor.Engine.Tests
                 Assert.True(actor.AvatarComponent.Description.IsValid);
                 Assert.Equal(actor.AvatarComponent.Description.Description, Field<AvatarDescription>(Proxy(world, actor), "m_AvatarDescription").Description);
 
-                Matrix[] pose = Enumerable.Repeat(Matrix.CreateTranslation(1, 2, 3), 71).ToArray();
+                Matrix[] pose = Enumerable.Repeat(Matrix.CreateTranslation(1, 2, 3), AvatarRenderer.BoneCount).ToArray();
                 world.SetAvatarPose(99, new AvatarExpression(), pose);
                 pose[0] = Matrix.Identity;
                 Assert.Equal(Matrix.CreateTranslation(1, 2, 3), world.AvatarBuffer[99].BoneTransforms[0]);
