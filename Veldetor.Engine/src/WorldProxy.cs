@@ -402,10 +402,6 @@ namespace Veldetor.Engine
             return m_DebugDrawer;
         }
 
-        /// <summary>
-        /// Same deferred disposal as AllBuffersSwapped, run once the skeletal mesh buffer has been
-        /// swapped in.
-        /// </summary>
         public void SetAvatarBuffer(Dictionary<int /*ProxyId*/, AvatarBufferData> newAvatarBuffer)
         {
             m_AvatarBuffer = newAvatarBuffer;
@@ -423,6 +419,10 @@ namespace Veldetor.Engine
                 m_AvatarBuffer.Remove(id);
         }
 
+        /// <summary>
+        /// Same deferred disposal as AllBuffersSwapped, run once the skeletal mesh buffer has been
+        /// swapped in.
+        /// </summary>
         public void SetSkeletalMeshBuffer(Dictionary<int /*ProxyId*/, SkeletalMeshBufferData> newBuffer)
         {
             m_SkeletalMeshBuffer = newBuffer;
